@@ -1,0 +1,4 @@
+public enum Characters
+{
+	Trick = 0
+}

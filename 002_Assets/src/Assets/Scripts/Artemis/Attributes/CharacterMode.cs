@@ -1,0 +1,7 @@
+public enum CharacterMode
+{
+	Ally,
+	MissionGiver,
+	Enemy,
+	Informer
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PoliceStationBreach : SlidingPuzzle {
+	protected override void Start () {
+		base.Start();
+		LoadPuzzle( SlidingTilePuzzles.Second , SlidingTilePuzzleSizes.p4x4);
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PuzzleBox : SlidingPuzzle {
+	protected override void Start () {
+		base.Start();
+		LoadPuzzle( SlidingTilePuzzles.First , SlidingTilePuzzleSizes.p4x4);
+	}
+}

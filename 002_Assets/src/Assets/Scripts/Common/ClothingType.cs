@@ -1,0 +1,7 @@
+public enum ClothingType
+{
+	Hats,
+	Shirts,
+	Pants,
+	Shoes
+}

@@ -1,0 +1,20 @@
+public enum ConversationColumns
+{
+	Questioning,
+	AssociatedMystery,
+	AssociatedCase,
+	AssociatedAssignment,
+	Character,
+	Location,
+	MusicTrack,
+	Description,
+	SpeechOption,
+	Speaker,
+	Expression,
+	Response,
+	Questions,
+	Result,
+	Bribe,
+	WarmTouch,
+	Reward
+}

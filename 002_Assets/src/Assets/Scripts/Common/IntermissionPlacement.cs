@@ -1,0 +1,7 @@
+public enum IntermissionPlacement
+{
+	PreIntro,
+	PostIntro,
+	PreOutro,
+	PostOutro
+}

@@ -1,0 +1,14 @@
+public enum ItemType
+{
+	Misc,
+	Charm,
+	Clothing,
+	Energy,
+	Trinket,
+	Weapon,
+	Key,
+	Power,
+	Treasure,
+	Clue,
+	Internal
+}

@@ -1,0 +1,8 @@
+public enum SlidingTilePuzzles
+{
+	First = 1,
+	Second,
+	Third,
+	Fourth,
+	Fifth
+}

@@ -1,0 +1,5 @@
+public enum TreasureType
+{
+	Trinket,
+	Weapon
+}

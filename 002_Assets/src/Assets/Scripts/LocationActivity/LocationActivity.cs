@@ -1,0 +1,12 @@
+public enum LocationActivity
+{
+	NONE,
+	Combat,
+	FindAndSeek,
+	DarkFindAndSeek,
+	SilhouetteFindAndSeek,
+	SafeCracking,
+	SlidingTile,
+	MemoryGame,
+	Riddle
+}

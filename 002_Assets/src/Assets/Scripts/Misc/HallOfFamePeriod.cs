@@ -1,0 +1,6 @@
+public enum HallOfFamePeriod
+{
+	weekly = 1,
+	alltime,
+	findme
+}

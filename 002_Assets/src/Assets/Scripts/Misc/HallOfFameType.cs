@@ -1,0 +1,6 @@
+public enum HallOfFameType
+{
+	xp = 1,
+	assignments,
+	treasures
+}

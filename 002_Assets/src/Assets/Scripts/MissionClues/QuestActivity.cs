@@ -1,0 +1,15 @@
+public enum QuestActivity
+{
+	NONE,
+	Access,
+	Apprehension,
+	ApprehensionForced,
+	Questioning,
+	Investigation,
+	Recruitment,
+	Collection,
+	Inventory,
+	Puzzle,
+	Breach,
+	NightInvestigation
+}

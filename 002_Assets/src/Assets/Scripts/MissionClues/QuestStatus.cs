@@ -1,0 +1,8 @@
+public enum QuestStatus
+{
+	None,
+	Available,
+	Accepted,
+	TurnIn,
+	Done
+}

@@ -1,0 +1,5 @@
+public class Breach {
+	public string id;
+	public int assignmentId;
+	public string locationId;
+}

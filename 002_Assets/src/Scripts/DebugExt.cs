@@ -1,0 +1,26 @@
+public enum OneOffTutorials
+{
+	NoOneOffTutorial = -1,
+	LocationLevelUp,
+	ShopMenuTutorial,
+	CaseMenuTutorial,
+	FriendsMenuTutorial,
+	GiftsMenuTutorial,
+	CutsceneMenuTutorial,
+	MedalsMenuTutorial,
+	RankingsMenuTutorial,
+	ChatMenuTutorial,
+	FaePowersMenuTutorial,
+	GiftingRequestListTutorialOne,
+	GiftingRequestListTutorialTwo,
+	GetToTheSlums,
+	VideoTapeFoundOne,
+	VideoTapeFoundTwo,
+	GetToThePoliceStation,
+	OutOfEnergyTutorialOne,
+	OutOfEnergyTutorialTwo,
+	OutOfEnergyTutorialThree,
+	NotificationDrivenFaePowers,
+	NotificationDrivenAllies,
+	TotalCountOfOneOffTutorials
+}

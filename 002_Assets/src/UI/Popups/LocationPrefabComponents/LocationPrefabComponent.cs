@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class LocationPrefabComponent : MonoBehaviour 
+{
+    public abstract void SetupComponent(Room room);
+}

@@ -1,0 +1,10 @@
+public interface SocialPlatform
+{
+	void Login();
+
+	void Logout();
+
+	void DisplayComposer();
+
+	void InviteFriends();
+}
