@@ -5,7 +5,7 @@ using System.Linq;
 using LitJson;
 using LumenWorks.Framework.IO.Csv;
 using UnityEngine;
-using P31;
+using Prime31;
 
 public class DefinitionLoader : MonoBehaviour 
 {
@@ -2227,6 +2227,11 @@ public class DefinitionLoader : MonoBehaviour
         return items[key];
     }
 
+    public List<Item> GetItemsOfType(ItemType type)
+    {
+        return items.Values.Where(x => x.type == type).ToList();
+    }
+
     public Treasure GetTreasure(string key, bool showError = true)
     {
         if (!treasure.ContainsKey(key))
@@ -2388,7 +2393,7 @@ public class DefinitionLoader : MonoBehaviour
         List<Item> specialItems = new List<Item>();
         foreach (KeyValuePair<string, Item> item in items)
         {
-            if ((item.Value.storeStatus != StoreStatus.NONE) && (item.Value.coinCost != null || item.Value.gemCost != null))
+            if ((item.Value.storeStatus != StoreStatus.None) && (item.Value.coinCost != null || item.Value.gemCost != null))
             {
                 specialItems.Add(item.Value);
             }

@@ -1,6 +1,24 @@
 using UnityEngine;
 
 public class Achievement  {
+	// Achievement blocks (achievementID in the achievement definitions) that callers name
+	public enum Goal
+	{
+		SpentCoins = 2,
+		UnlockedGems = 3,
+		ItemsBought = 11,
+		CharmsBought = 12,
+		WeaponBought = 13,
+		HugeGrind = 15,
+		FacebookPosts = 16
+	}
+	public const Goal SpentCoins = Goal.SpentCoins;
+	public const Goal UnlockedGems = Goal.UnlockedGems;
+	public const Goal ItemsBought = Goal.ItemsBought;
+	public const Goal CharmsBought = Goal.CharmsBought;
+	public const Goal WeaponBought = Goal.WeaponBought;
+	public const Goal HugeGrind = Goal.HugeGrind;
+
 	public int id;
 	public int achievementID;
 	public string name = string.Empty;

@@ -119,7 +119,7 @@ public class QuestManager : MonoBehaviour
                 AddAssignment(defaultAssignment);
             }
             
-            if(defaultAssignment.status == QuestStatus.NotStarted ||
+            if(defaultAssignment.status == QuestStatus.None ||
                defaultAssignment.status == QuestStatus.Available){
                 OnUnlockCharacter(DefinitionLoader.Instance.GetCharacterInstance("Trick", true));
             }

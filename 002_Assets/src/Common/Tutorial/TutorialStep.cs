@@ -52,6 +52,7 @@ public enum TutorialStep
 	ThirteenBreachFirst,
 	ThirteenBreachSecond,
 	ThirteenBreachThird,
+	FifteenthLeaveVictoriaDial,
 	FifteenApprehensionFirst,
 	FifteenApprehensionSecond,
 	FifteenApprehensionThird,

@@ -94,7 +94,7 @@ public class NPCController : MonoBehaviour {
 	}
 	
 	protected virtual void OnGUIButtonClicked(GUIButton b) {
-		if (myCharacter.mode == CharacterType.Npc) {
+		if (myCharacter.mode == CharacterMode.Ally) {
 			
 			TutorialManager.Instance.OnClearTutorial();
 			

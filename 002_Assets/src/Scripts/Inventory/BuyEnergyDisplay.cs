@@ -102,7 +102,7 @@ public class BuyEnergyDisplay : MonoBehaviour
 		    {
 			    dealBanner.SetActive(false);
 		    }
-		    else if (myItem.storeStatus == StoreStatus.Normal)
+		    else if (myItem.storeStatus == StoreStatus.None)
 		    {
 			    dealBanner.SetActive(false);
 		    }

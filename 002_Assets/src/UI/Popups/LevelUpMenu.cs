@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SocialNetworking;
+using static SocialNetworking;
 
 public class LevelUpMenu : MonoBehaviour
 {

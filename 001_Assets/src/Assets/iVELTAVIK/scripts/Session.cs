@@ -175,7 +175,7 @@ namespace VELTAVIK
 			System.Security.Cryptography.SHA256 sha = new System.Security.Cryptography.SHA256Managed();
 			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(plain);
 			byte[] hash = sha.ComputeHash(bytes);
-			string hexStr = ( new System.Runtime.Remoting.Metadata.W3cXsd2001.SoapHexBinary(hash)).ToString();
+			string hexStr = Convert.ToHexString(hash);
 			API.Log("Salted ID is " + hexStr);
 			PlatformStats["deviceUID"] = hexStr;
 		}

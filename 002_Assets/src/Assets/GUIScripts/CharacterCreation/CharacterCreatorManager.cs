@@ -248,7 +248,7 @@ public class CharacterCreatorManager : MonoBehaviour
 			
 			loadingIndicatorBlocker.SetActiveRecursively(false);
 		}
-		if (TutorialManager.Instance.CurrentTutorialStep == TutorialStep.CharacterCreatorStart) {
+		if (TutorialManager.Instance.CurrentTutorialStep == TutorialStep.CharacterCreatorFaeType) {
 			StartCoroutine (Tutorial ());
 		}
 	}

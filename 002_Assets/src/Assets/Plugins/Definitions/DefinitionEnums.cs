@@ -33,4 +33,5 @@ public enum BonusType
     ItemFind,
     ExploreDiscount,
     Gems,
+    Power,
 }

@@ -49,7 +49,7 @@ public class LockedLocationInfoFiller : MonoBehaviour {
 				this.myAddedPrefab = Instantiate(lockedLevelPrefab) as GameObject;
 			} else if (currRoom.key != null) {
 				// all these things allow you to unlock the room
-				if (InventoryManager.Instance.HasItem(currRoom.key)  && DefinitionLoader.Instance.GetAssignment(7).status > AssignmentStatus.Unstarted) {
+				if (InventoryManager.Instance.HasItem(currRoom.key)  && DefinitionLoader.Instance.GetAssignment(7).status > QuestStatus.Available) {
 					this.myAddedPrefab = Instantiate(lockedUseItemPrefab) as GameObject;
 				} else if (currRoom.key.coinCost != null || currRoom.key.gemCost != null) {
 					this.myAddedPrefab = Instantiate(lockedBuyItemPrefab) as GameObject;

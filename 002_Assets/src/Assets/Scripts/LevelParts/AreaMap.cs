@@ -75,7 +75,7 @@ public class AreaMap : MonoBehaviour {
                 UnityEngine.Object.Destroy(curEnemy.gameObject);
             }
         }
-        if (TutorialManager.Instance.CurrentTutorialStep > TutorialStep.Last) {
+        if (TutorialManager.Instance.CurrentTutorialStep > TutorialStep.TwentyThirdSafeButton) {
             base.StartCoroutine("SpawnAllies");
         }
         if (passerBySpawnPointRoot != null) {
@@ -108,7 +108,7 @@ public class AreaMap : MonoBehaviour {
         if (DailyNewsManager.Instance.ShouldShowNews()) {
             yield return StartCoroutine(ShowDailyNews());
         }
-        if (TutorialManager.Instance.CurrentTutorialStep <= TutorialStep.MainMenu) {
+        if (TutorialManager.Instance.CurrentTutorialStep <= TutorialStep.CharacterCreatorRandom) {
             TutorialManager.Instance.CurrentTutorialStep = TutorialStep.FirstAtTheDal;
             TutorialManager.Instance.OnSpawnIntroTutorial();
             yield return new WaitForSeconds(0.1f);

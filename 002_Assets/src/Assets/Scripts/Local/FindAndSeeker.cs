@@ -332,7 +332,7 @@ public class FindAndSeekGame : GameBase
 
 	public void OnSceneObjectGrabbed(string objName)
 	{
-		if(TutorialManager.Instance.CurrentTutorialStep <= TutorialStep.FirstHiddenItem)
+		if(TutorialManager.Instance.CurrentTutorialStep <= TutorialStep.FirstItemCollectBlocker)
 		{
 			TutorialBlocker blocker = FindObjectOfType(typeof(TutorialBlocker)) as TutorialBlocker;
 			StartCoroutine(delayedBlockerDestroy(blocker.gameObject));
@@ -466,7 +466,7 @@ public class FindAndSeekGame : GameBase
 		{
 			AchievementSystem.Instance.IncrementAchievementBlock(10, 1, 5);
 		}
-		if(TutorialManager.Instance.CurrentTutorialStep >= TutorialStep.LastStep)
+		if(TutorialManager.Instance.CurrentTutorialStep >= TutorialStep.TwentyThirdSafeButton)
 		{
 			// this means, you're a completionist
 			myLocation.goToNextActivity();

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using SocialNetworking;
+using static SocialNetworking;
 
 
 public class MissionGiver : MonoBehaviour {
@@ -276,7 +276,7 @@ public class MissionGiver : MonoBehaviour {
 		if (character != null)
 			Destroy(character);
 		
-		Character c = DefinitionLoader.Instance.GetCharacter(name, true);
+		BaseCharacter c = DefinitionLoader.Instance.GetCharacter(name, true);
 		GameObject go = c.GetCharacterEmotion(exp);
 		
 		yield return new WaitForEndOfFrame();

@@ -84,7 +84,7 @@ public class RefreshAllyMenu : AllyMenu
 	{
 		if(recruitCost != null)
 		{
-			int cost = myAlly.coinCost * AllyManager.Instance.ALLY_REFRESH_DISCOUNT;
+			int cost = (int)(myAlly.coinCost * AllyManager.Instance.ALLY_REFRESH_DISCOUNT);
 			recruitCost.text = string.Format("{0:#,0}", cost);
 			Destroy(gemIcon);
 		}

@@ -318,7 +318,7 @@ public class WebRequestManager : MonoBehaviour
                                          null));
     }
 
-    public IEnumerator GetDefinitionManifest(Action<object> successCallback, Action<string> failCallback)
+    public IEnumerator GetDefinitionManifest(Action<object> successCallback, Action<string> failCallback = null)
     {
         Hashtable parameters = new Hashtable();
         parameters["testing"] = DefinitionLoader.Instance.useTestDefinitions;
@@ -332,7 +332,7 @@ public class WebRequestManager : MonoBehaviour
 
     }
 
-    public IEnumerator GetDefinition(string name, Action<string> successCallback, Action<string> failCallback)
+    public IEnumerator GetDefinition(string name, Action<string> successCallback, Action<string> failCallback = null)
     {
         Hashtable headers = BasicRequestHeaders();
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using LitJson;
-using SocialNetworking;
+using static SocialNetworking;
 
 public class LeaderboardPage {
 	public int current_page;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using SocialNetworking;
+using static SocialNetworking;
 
 [System.Serializable]
 public class Row {

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using VELTAVIK;
 using LitJson;
-using P31RestKit;
+using Prime31;
 using UnityEngine;
 
 public class InventoryManager : MonoBehaviour
@@ -349,7 +349,7 @@ public class InventoryManager : MonoBehaviour
 
             AchievementSystem.Instance.IncrementAchievementBlock(14, 1);
         }
-		else if(myItem.type == ItemType.Useable)
+		else if(myItem.type == ItemType.Misc)
 		{
 			//check if there are any quests that need this item and can use it in this room
 			//if so, GetItem:Use and use that one instead

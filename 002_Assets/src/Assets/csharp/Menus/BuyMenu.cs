@@ -55,7 +55,7 @@ public class BuyMenu : MonoBehaviour
 		GameObject offerButton = GameObject.Find("btn_freeCoins");
 		if(offerButton != null)
 		{
-			if(!LGW3IManager.Instance.shouldShowW3IStuff || TutorialManager.Instance.CurrentTutorialStep <= TutorialStep.w3iOpenOfferWallBeforeGame)
+			if(!LGW3IManager.Instance.shouldShowW3IStuff || TutorialManager.Instance.CurrentTutorialStep <= TutorialStep.FifteenthLeaveVictoriaDial)
 			{
 				Destroy(offerButton);
 			}

@@ -96,7 +96,7 @@ public class CaseCompleteMenu : MonoBehaviour
 	{
 		int bonus = 0;
 		
-		List<Ally> allies = AllyManager.Instance.GetAllies();
+		IEnumerable<Ally> allies = AllyManager.Instance.GetAllies();
 		foreach(Ally ally in allies)
 		{
 			if(ally.bonus == BonusType.Coins && ally.IsActive)

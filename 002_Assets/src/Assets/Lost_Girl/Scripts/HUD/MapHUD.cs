@@ -1,5 +1,5 @@
 using UnityEngine;
-using SocialNetworking;
+using static SocialNetworking;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
@@ -200,7 +200,7 @@ public class MapHUD : HUDBase
 		}
 		
 		//Test for when you first login
-		if(TutorialManager.Instance.CurrentTutorialStep <= TutorialStep.SecondFindTeatroDAI && Application.loadedLevelName == "Dal Riata")
+		if(TutorialManager.Instance.CurrentTutorialStep <= TutorialStep.SecondAssignmentArrow && Application.loadedLevelName == "Dal Riata")
 		{
 			StartCoroutine(delayedFirstTutorial());
 		}
@@ -208,7 +208,7 @@ public class MapHUD : HUDBase
 	
 	IEnumerator delayedFirstTutorial()
 	{
-		while(PopupManager.Instance.HasPopups() || TutorialManager.Instance.CurrentTutorialStep < TutorialStep.SecondFindTeatroDAI)
+		while(PopupManager.Instance.HasPopups() || TutorialManager.Instance.CurrentTutorialStep < TutorialStep.SecondAssignmentArrow)
 		{
 			yield return new WaitForSeconds(1.0f);
 		}
@@ -430,7 +430,7 @@ public class MapHUD : HUDBase
 			}
 			foreach(var ally in AllyManager.Instance.GetAllies())
 			{
-				if(ally.bonus == AllyBonusType.POWER)
+				if(ally.bonus == BonusType.Power)
 				{
 					var grantTime = ally.TimeUntilPowerGranted();
 					if(grantTime < 0) 

@@ -110,7 +110,7 @@ public class TapWatcher : MonoBehaviour {
 			isIdle = false;
 			// Notify the server that the player went idle and is no longer idle
 			String gameEvent = "player_returned";
-			Dictionary<String, Object> properties = new Dictionary<String, Object>();
+			Dictionary<String, object> properties = new Dictionary<String, object>();
 			properties.Add("idlePeriod", DateTime.Now.Subtract(idleStartTime).ToString());
 			UnityVeltavikPlugin.SendGeneralEvent(gameEvent, properties);
 			FlurryAndroid.endTimedEvent("player_idle");

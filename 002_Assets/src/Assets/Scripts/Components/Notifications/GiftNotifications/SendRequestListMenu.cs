@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using LitJson;
-using SocialNetworking;
+using static SocialNetworking;
 
 public class SendRequestListMenu : MonoBehaviour {
 

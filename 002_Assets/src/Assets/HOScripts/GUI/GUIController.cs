@@ -1,0 +1,15 @@
+// Written for the missing GUIController class from its callers: the switch that lets GUI buttons and map taps through.
+using UnityEngine;
+
+public class GUIController : MonoBehaviour
+{
+	public static GUIController Instance { get; private set; }
+
+	public bool IsActive = true;
+	public LayerMask layerMask = -1;
+
+	void Awake()
+	{
+		Instance = this;
+	}
+}

@@ -1,0 +1,58 @@
+// Stand-in for Unity's AndroidJavaObject and AndroidJavaClass: there is no Java VM, so calls log and return defaults.
+using System;
+
+namespace UnityEngine
+{
+	public class AndroidJavaObject : IDisposable
+	{
+		readonly string m_className;
+
+		public AndroidJavaObject(string className, params object[] args)
+		{
+			m_className = className;
+		}
+
+		public void Call(string methodName, params object[] args)
+		{
+			Debug.Log("AndroidJavaObject " + m_className + "." + methodName + " (no Java VM)");
+		}
+
+		public T Call<T>(string methodName, params object[] args)
+		{
+			Call(methodName, args);
+			return default(T);
+		}
+
+		public void CallStatic(string methodName, params object[] args)
+		{
+			Call(methodName, args);
+		}
+
+		public T CallStatic<T>(string methodName, params object[] args)
+		{
+			Call(methodName, args);
+			return default(T);
+		}
+
+		public T Get<T>(string fieldName)
+		{
+			return default(T);
+		}
+
+		public T GetStatic<T>(string fieldName)
+		{
+			return default(T);
+		}
+
+		public void Dispose()
+		{
+		}
+	}
+
+	public class AndroidJavaClass : AndroidJavaObject
+	{
+		public AndroidJavaClass(string className) : base(className)
+		{
+		}
+	}
+}
