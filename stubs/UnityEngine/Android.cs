@@ -23,17 +23,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public void CallStatic(string methodName, params object[] args)
-		{
-			Call(methodName, args);
-		}
-
-		public T CallStatic<T>(string methodName, params object[] args)
-		{
-			Call(methodName, args);
-			return default(T);
-		}
-
 		public T Get<T>(string fieldName)
 		{
 			return default(T);

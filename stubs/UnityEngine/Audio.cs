@@ -12,10 +12,7 @@ namespace UnityEngine
 		bool m_autoPlayed;
 
 		public AudioClip clip { get; set; }
-		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool playOnAwake { get; set; } = true;
 		public float time { get; set; }
 		public bool isPlaying { get { return m_playing; } }
 
@@ -46,12 +43,12 @@ namespace UnityEngine
 			if (!m_autoPlayed)
 			{
 				m_autoPlayed = true;
-				if (playOnAwake && clip != null)
+				if (clip != null)
 					Play();
 			}
 			if (!m_playing || clip == null)
 				return;
-			time += deltaTime * pitch;
+			time += deltaTime;
 			if (time >= clip.length)
 			{
 				if (loop)

@@ -41,8 +41,6 @@ namespace UnityEngine
 		public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
 		public Component GetComponent(string type) { return m_gameObject.GetComponent(type); }
 		public T GetComponent<T>() where T : Component { return m_gameObject.GetComponent<T>(); }
-		public Component[] GetComponents(Type type) { return m_gameObject.GetComponents(type); }
-		public T[] GetComponents<T>() where T : Component { return m_gameObject.GetComponents<T>(); }
 		public Component GetComponentInChildren(Type type) { return m_gameObject.GetComponentInChildren(type); }
 		public T GetComponentInChildren<T>() where T : Component { return m_gameObject.GetComponentInChildren<T>(); }
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return m_gameObject.GetComponentsInChildren(type, includeInactive); }

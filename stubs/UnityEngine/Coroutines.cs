@@ -24,10 +24,6 @@ namespace UnityEngine
 	{
 	}
 
-	public sealed class WaitForFixedUpdate : YieldInstruction
-	{
-	}
-
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;

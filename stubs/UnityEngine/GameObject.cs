@@ -135,16 +135,6 @@ namespace UnityEngine
 			return (T)GetComponent(typeof(T));
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			return (Component[])Engine.Collect(this, type, false, false);
-		}
-
-		public T[] GetComponents<T>() where T : Component
-		{
-			return (T[])Engine.Collect(this, typeof(T), false, false);
-		}
-
 		public Component GetComponentInChildren(Type type)
 		{
 			Array found = Engine.Collect(this, type, true, false);
@@ -187,11 +177,6 @@ namespace UnityEngine
 		public static GameObject Find(string name)
 		{
 			return Engine.FindGameObject(name);
-		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectWithTag(tag);
 		}
 
 		public static GameObject FindGameObjectWithTag(string tag)

@@ -15,31 +15,21 @@ namespace UnityEngine
 	public struct Touch
 	{
 		internal Vector2 m_Position;
-		internal Vector2 m_PositionDelta;
 		internal TouchPhase m_Phase;
 
 		public int fingerId { get { return 0; } }
 		public Vector2 position { get { return m_Position; } }
-		public Vector2 deltaPosition { get { return m_PositionDelta; } }
 		public TouchPhase phase { get { return m_Phase; } }
 	}
 
 	public enum KeyCode
 	{
 		None = 0,
-		Backspace = 8,
-		Tab = 9,
-		Return = 13,
-		Escape = 27,
-		Space = 32,
 		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
 		UpArrow = 273,
 		DownArrow = 274,
 		RightArrow = 275,
-		LeftArrow = 276,
-		Mouse0 = 323,
-		Mouse1 = 324,
-		Mouse2 = 325
+		LeftArrow = 276
 	}
 
 	public sealed class Input
@@ -63,7 +53,6 @@ namespace UnityEngine
 		public static bool GetMouseButtonUp(int button) { return button >= 0 && button < 3 && !s_now[button] && s_prev[button]; }
 		public static bool GetKey(KeyCode key) { return s_keys.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return s_keys.Contains(key) && !s_keysPrev.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return !s_keys.Contains(key) && s_keysPrev.Contains(key); }
 
 		public static float GetAxis(string axisName)
 		{
@@ -82,7 +71,6 @@ namespace UnityEngine
 				throw new System.ArgumentException("Index out of bounds.");
 			Touch t = new Touch();
 			t.m_Position = s_pos;
-			t.m_PositionDelta = s_pos - s_prevPos;
 			if (s_now[0] && !s_prev[0])
 				t.m_Phase = TouchPhase.Began;
 			else if (!s_now[0])

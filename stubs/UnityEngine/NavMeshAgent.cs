@@ -8,8 +8,6 @@ namespace UnityEngine
 
 		public float speed { get; set; } = 3.5f;
 		public float stoppingDistance { get; set; }
-		public bool updateRotation { get; set; } = true;
-		public bool hasPath { get { return m_hasPath; } }
 		public bool isOnOffMeshLink { get { return false; } }
 		public Vector3 velocity { get; set; }
 
@@ -17,11 +15,6 @@ namespace UnityEngine
 		{
 			get { return m_destination; }
 			set { SetDestination(value); }
-		}
-
-		public float remainingDistance
-		{
-			get { return m_hasPath ? Vector3.Distance(transform.position, m_destination) : 0f; }
 		}
 
 		public bool SetDestination(Vector3 target)
@@ -51,7 +44,7 @@ namespace UnityEngine
 			}
 			Vector3 next = Vector3.MoveTowards(pos, m_destination, speed * deltaTime);
 			velocity = (next - pos) / deltaTime;
-			if (updateRotation && new Vector3(to.x, 0f, to.z).sqrMagnitude > 1e-6f)
+			if (new Vector3(to.x, 0f, to.z).sqrMagnitude > 1e-6f)
 				transform.rotation = Quaternion.LookRotation(new Vector3(to.x, 0f, to.z));
 			transform.position = next;
 		}

@@ -69,12 +69,6 @@ namespace UnityEngine
 			Engine.ScheduleDestroy(obj, t);
 		}
 
-		public static void DestroyImmediate(Object obj)
-		{
-			if (obj != null)
-				Engine.DestroyNow(obj);
-		}
-
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject;

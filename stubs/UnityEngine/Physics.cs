@@ -65,11 +65,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static string LayerToName(int layer)
-		{
-			lock (s_names)
-				return layer >= 0 && layer < s_names.Count ? s_names[layer] : "";
-		}
 	}
 
 	public class Collider : Component

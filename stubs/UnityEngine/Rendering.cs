@@ -76,12 +76,6 @@ namespace UnityEngine
 
 	public class Shader : Object
 	{
-		public static Shader Find(string name)
-		{
-			Shader s = new Shader();
-			s.name = name;
-			return s;
-		}
 	}
 
 	public class Material : Object
@@ -163,23 +157,12 @@ namespace UnityEngine
 		public virtual int height { get { return m_height; } set { m_height = value; } }
 	}
 
-	public enum TextureFormat
-	{
-		ARGB32 = 5,
-		RGB24 = 3,
-		RGBA32 = 4
-	}
-
 	public sealed class Texture2D : Texture
 	{
 		public Texture2D(int width, int height)
 		{
 			m_width = width;
 			m_height = height;
-		}
-
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height)
-		{
 		}
 
 		public void ReadPixels(Rect source, int destX, int destY)

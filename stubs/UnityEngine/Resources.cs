@@ -39,7 +39,7 @@ namespace UnityEngine
 			string lower = p.ToLowerInvariant();
 			if (lower.Contains("sound") || lower.Contains("music"))
 				return typeof(AudioClip);
-			if (lower.Contains("icons/haircolor/") || lower.Contains("icons/skin/"))
+			if (lower.Contains("icons/haircolor/") || lower.Contains("icons/skin/") || lower.Contains("material"))
 				return typeof(Material);
 			if (lower.Contains("prefab"))
 				return typeof(GameObject);
@@ -70,10 +70,19 @@ namespace UnityEngine
 				asset = new Texture2D(2, 2);
 			else if (type == typeof(Material))
 				asset = new Material((Shader)null);
+			else if (type == typeof(TextAsset))
+				asset = new TextAsset { text = ReadText(path) };
 			else
 				asset = (Object)Activator.CreateInstance(type, true);
 			asset.name = name;
 			return asset;
+		}
+
+		// Text assets ship beside the build in Resources/ (the project's Assets/Resources text files); art does not.
+		static string ReadText(string path)
+		{
+			string file = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", path + ".txt");
+			return System.IO.File.Exists(file) ? System.IO.File.ReadAllText(file) : "";
 		}
 
 		public static Object[] LoadAll(string path)

@@ -4,12 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum Space
-	{
-		World = 0,
-		Self = 1
-	}
-
 	public class Transform : Component, IEnumerable
 	{
 		internal Transform m_parent;
@@ -187,78 +181,14 @@ namespace UnityEngine
 			return new Vector3(Div(q.x, m_localScale.x), Div(q.y, m_localScale.y), Div(q.z, m_localScale.z));
 		}
 
-		public Vector3 TransformDirection(Vector3 direction)
-		{
-			return rotation * direction;
-		}
-
-		public Vector3 InverseTransformDirection(Vector3 direction)
-		{
-			return Quaternion.Inverse(rotation) * direction;
-		}
-
-		public void Translate(Vector3 translation)
-		{
-			Translate(translation, Space.Self);
-		}
-
-		public void Translate(Vector3 translation, Space relativeTo)
-		{
-			position += relativeTo == Space.World ? translation : TransformDirection(translation);
-		}
-
-		public void Translate(float x, float y, float z)
-		{
-			Translate(new Vector3(x, y, z), Space.Self);
-		}
-
 		public void Rotate(Vector3 eulerAngles)
 		{
-			Rotate(eulerAngles, Space.Self);
-		}
-
-		public void Rotate(Vector3 eulerAngles, Space relativeTo)
-		{
-			Quaternion q = Quaternion.Euler(eulerAngles);
-			if (relativeTo == Space.Self)
-				m_localRotation = m_localRotation * q;
-			else
-				rotation = q * rotation;
+			m_localRotation = m_localRotation * Quaternion.Euler(eulerAngles);
 		}
 
 		public void Rotate(float xAngle, float yAngle, float zAngle)
 		{
-			Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-		}
-
-		public void Rotate(Vector3 axis, float angle)
-		{
-			Rotate(axis, angle, Space.Self);
-		}
-
-		public void Rotate(Vector3 axis, float angle, Space relativeTo)
-		{
-			if (relativeTo == Space.Self)
-				m_localRotation = m_localRotation * Quaternion.AngleAxis(angle, axis);
-			else
-				rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-		}
-
-		public void LookAt(Transform target)
-		{
-			LookAt(target.position, Vector3.up);
-		}
-
-		public void LookAt(Vector3 worldPosition)
-		{
-			LookAt(worldPosition, Vector3.up);
-		}
-
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-		{
-			Vector3 dir = worldPosition - position;
-			if (dir.sqrMagnitude > 1e-12f)
-				rotation = Quaternion.LookRotation(dir, worldUp);
+			Rotate(new Vector3(xAngle, yAngle, zAngle));
 		}
 	}
 }

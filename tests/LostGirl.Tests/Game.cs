@@ -37,6 +37,31 @@ namespace LostGirl.Tests
 			Assert.True(Run(() => GameObject.Find("btn_playMission") != null), "the main menu never showed");
 		}
 
+		// Boots and creates a character the way CharacterCreatorManager.OnCharacterCreation does, then runs until its definitions are loaded.
+		public void BootWithCharacter()
+		{
+			Boot();
+			bool loaded = false;
+			CharacterManager.Instance.GoDefault();
+			WebRequestManager.Instance.CreateCharacter(CharacterManager.Instance.PlayerConfiguration, 0, delegate(SingleCharacterResponse r)
+			{
+				PlayerManager.Instance.CharacterID = r.character.id;
+				PlayerStateManager.Instance.Load();
+			});
+			Bootloader.Instance.gameObject.AddComponent<DefinitionsWatch>().done = () => loaded = true;
+			Assert.True(Run(() => loaded), "the character's definitions never loaded");
+		}
+
+		class DefinitionsWatch : MonoBehaviour
+		{
+			public Action done;
+
+			void OnDefinitionsLoaded()
+			{
+				done();
+			}
+		}
+
 		public bool Run(Func<bool> done, int frames = 6000)
 		{
 			return EngineHost.RunUntil(done, frames);

@@ -25,5 +25,15 @@ namespace LostGirl.Tests
 				Assert.Equal(cached, File.GetLastWriteTimeUtc(Path.Combine(data, "Item Definitions.csv")));
 			}
 		}
+	
+		[Fact]
+		public void ACreatedCharacterGetsItsDefinitions()
+		{
+			using (Game game = new Game())
+			{
+				game.BootWithCharacter();
+				Assert.NotNull(DefinitionLoader.Instance.GetAssignment(1));
+			}
+		}
 	}
 }
