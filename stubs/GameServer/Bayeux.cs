@@ -106,19 +106,28 @@ namespace GameServer
 								r["subscription"] = m["subscription"]?.DeepClone();
 								foreach (string sub in Subscriptions(m["subscription"]))
 								{
+									bool joins = channel == "/meta/subscribe" && !c.subs.Contains(sub);
 									if (channel == "/meta/subscribe")
 									{
 										c.subs.Add(sub);
 									}
-									else
+									else if (!c.subs.Remove(sub))
 									{
-										c.subs.Remove(sub);
+										continue;
+									}
+									if (sub.StartsWith("/lobby/") && (joins || channel == "/meta/unsubscribe"))
+									{
+										JoinedOrLeft(c, sub, joins);
 									}
 								}
 								break;
 							case "/meta/disconnect":
 								clients.Remove(c.id);
 								c.wake?.TrySetResult(true);
+								foreach (string sub in c.subs.Where(x => x.StartsWith("/lobby/")))
+								{
+									JoinedOrLeft(c, sub, false);
+								}
 								break;
 							default:
 								var delivered = new JsonObject { ["channel"] = channel, ["data"] = m["data"]?.DeepClone() };
@@ -178,6 +187,18 @@ namespace GameServer
 			lock (this)
 			{
 				Deliver(channel, new JsonObject { ["channel"] = channel, ["data"] = JsonSerializer.SerializeToNode(data, Server.JsonOptions) });
+			}
+		}
+
+		// The lobby's other chatters hear of a join or a leave as a ServerEvent.
+		void JoinedOrLeft(Client c, string lobby, bool joined)
+		{
+			var contents = new Dictionary<string, string> { ["action"] = joined ? "joined" : "left", ["character_id"] = c.characterId.ToString(), ["message"] = c.characterId + (joined ? " joined" : " left") };
+			var data = JsonSerializer.SerializeToNode(new { messageType = "ServerEvent", from = 0, to = -1, contents }, Server.JsonOptions);
+			foreach (Client other in clients.Values.Where(o => o != c && o.subs.Contains(lobby)))
+			{
+				other.queue.Add(new JsonObject { ["channel"] = lobby, ["data"] = data.DeepClone() });
+				other.wake?.TrySetResult(true);
 			}
 		}
 

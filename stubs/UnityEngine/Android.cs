@@ -20,17 +20,23 @@ namespace UnityEngine
 		public T Call<T>(string methodName, params object[] args)
 		{
 			Call(methodName, args);
-			return default(T);
+			return Default<T>(methodName);
 		}
 
 		public T Get<T>(string fieldName)
 		{
-			return default(T);
+			return Default<T>(fieldName);
 		}
 
 		public T GetStatic<T>(string fieldName)
 		{
-			return default(T);
+			return Default<T>(fieldName);
+		}
+
+		// Java objects handed back are stand-ins too, so chained calls log instead of failing.
+		static T Default<T>(string name)
+		{
+			return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(name) : default(T);
 		}
 
 		public void Dispose()

@@ -68,6 +68,8 @@ namespace UnityEngine
 				s_ticking.Add(c);
 			if (silent)
 				return c;
+			if (mb != null)
+				SerializeEmptyCollections(mb);
 			EngineHost.RaiseComponentAdded(c);
 			if (mb != null && !mb.m_destroyed && go.activeInHierarchy)
 				Awaken(mb);
@@ -379,6 +381,8 @@ namespace UnityEngine
 				Input.BeginFrame();
 				RunStarts();
 				Input.DeliverMouseEvents();
+				// a behaviour enabled by a mouse event starts and updates in this frame, as in Unity
+				RunStarts();
 				s_fixedAccumulator += Time.deltaTime;
 				int guard = 0;
 				while (s_fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f && guard++ < 10)
@@ -460,6 +464,18 @@ namespace UnityEngine
 			s_pendingLevel = null;
 			s_fixedAccumulator = 0f;
 			Coroutines.Reset();
+		}
+
+		// Unity's serializer gives a new script's public (and [SerializeField]) arrays and lists an empty value.
+		static void SerializeEmptyCollections(MonoBehaviour mb)
+		{
+			foreach (System.Reflection.FieldInfo f in mb.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+			{
+				bool serialized = f.IsPublic || f.IsDefined(typeof(SerializeField), true);
+				bool list = (f.FieldType.IsArray && f.FieldType.GetArrayRank() == 1) || (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>));
+				if (serialized && list && !f.IsInitOnly && f.GetValue(mb) == null)
+					f.SetValue(mb, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
+			}
 		}
 	}
 }

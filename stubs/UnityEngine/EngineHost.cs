@@ -62,6 +62,17 @@ namespace UnityEngine
 			Input.FeedKey(key, pressed);
 		}
 
+		// The player types into the open on-screen keyboard and presses Done.
+		public static void Type(string text)
+		{
+			TouchScreenKeyboard k = TouchScreenKeyboard.s_open;
+			if (k == null)
+				throw new InvalidOperationException("no on-screen keyboard is open");
+			k.text = text;
+			k.done = true;
+			TouchScreenKeyboard.s_open = null;
+		}
+
 		public static void Click(GameObject go)
 		{
 			Vector3 pos = ScreenPositionOf(go);
@@ -119,6 +130,12 @@ namespace UnityEngine
 			return new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
 		}
 
+		// Resources.Load(path) answers null, as for an asset the build does not hold.
+		public static void MissingAsset(string path)
+		{
+			Resources.s_missing.Add(path);
+		}
+
 		public static void Reset()
 		{
 			Engine.Reset();
@@ -128,6 +145,7 @@ namespace UnityEngine
 			Input.Reset();
 			Application.Reset();
 			SystemInfo.s_id = null;
+			TouchScreenKeyboard.s_open = null;
 			QuitRequested = false;
 		}
 	}

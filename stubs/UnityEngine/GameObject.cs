@@ -61,10 +61,16 @@ namespace UnityEngine
 		{
 			get
 			{
-				for (Transform t = m_transform; t != null; t = t.m_parent)
+				Transform t = m_transform;
+				for (; ; t = t.m_parent)
+				{
 					if (!t.m_gameObject.m_activeSelf)
 						return false;
-				return m_inScene;
+					if (t.m_parent == null)
+						break;
+				}
+				// objects built under a prefab asset belong to the asset, not the scene
+				return m_inScene && t.m_gameObject.m_inScene;
 			}
 		}
 

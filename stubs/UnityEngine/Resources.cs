@@ -7,6 +7,7 @@ namespace UnityEngine
 	public sealed class Resources
 	{
 		static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
+		internal static readonly HashSet<string> s_missing = new HashSet<string>();
 		static readonly string[] s_textureFolders = { "Icons/", "RewardIcons/", "AchievementIcons/", "Items/", "FaeType/", "BonusIcons/", "AssignmentTypes/", "Locations/", "HUD/AreaTitles/", "CutScenes/", "ConceptArt/", "Textures/", "LensPictures/" };
 
 		public static Object Load(string path)
@@ -21,7 +22,7 @@ namespace UnityEngine
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
-			if (path == null)
+			if (path == null || s_missing.Contains(path))
 				return null;
 			Type type = systemTypeInstance ?? typeof(Object);
 			string key = type.FullName + ":" + path;
@@ -109,6 +110,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			s_cache.Clear();
+			s_missing.Clear();
 		}
 	}
 }

@@ -19,6 +19,8 @@ namespace UnityEngine
 		public bool active { get; set; }
 		public bool done { get; set; }
 
+		internal static TouchScreenKeyboard s_open;
+
 		public static bool visible { get { return false; } }
 
 		public static TouchScreenKeyboard Open(string text)
@@ -31,6 +33,7 @@ namespace UnityEngine
 			TouchScreenKeyboard k = new TouchScreenKeyboard();
 			k.text = text ?? "";
 			k.active = true;
+			s_open = k;
 			return k;
 		}
 	}

@@ -69,6 +69,7 @@ public class AchievementSystem : MonoBehaviour
 	private void UpdateGroup(int achievementID, double progress, int stepCount, bool unlock)
 	{
 		AchievementGroup group = DefinitionLoader.Instance.GetAchievementGroup(achievementID);
+		List<Item> rewards = new List<Item>();
 		while (group != null && !group.completed)
 		{
 			Achievement current = group.GetCurrentAchievement();
@@ -89,7 +90,7 @@ public class AchievementSystem : MonoBehaviour
 			{
 				if (current.reward != null)
 				{
-					InventoryManager.Instance.AddItem(current.reward);
+					rewards.Add(current.reward);
 				}
 				unlocked.Enqueue(current);
 			}
@@ -97,6 +98,11 @@ public class AchievementSystem : MonoBehaviour
 			{
 				group.completed = true;
 			}
+		}
+		// granted after the steps are settled: a reward may feed this same block
+		foreach (Item reward in rewards)
+		{
+			InventoryManager.Instance.AddItem(reward);
 		}
 	}
 

@@ -622,7 +622,7 @@ public class CombatManager : MonoBehaviour
 				yield return new WaitForSeconds(0.1f);
 				
 				//this removes all nulls from attackList
-				do {} while (attackList.Remove(null));
+				attackList.RemoveAll(a => a == null);
 			}
 		
 			Debug.Log("ROUND END - end of attack sequence");

@@ -20,11 +20,12 @@ namespace Prime31
 			paidForTest.Add(productId);
 		}
 
-		// Test hook: forgets marked and owned purchases.
+		// Test hook: forgets marked and owned purchases and the listeners of earlier games.
 		public static void TestReset()
 		{
 			paidForTest.Clear();
 			owned.Clear();
+			GoogleIABManager.ClearListeners();
 		}
 
 		public static void init(string publicKey)

@@ -16,6 +16,19 @@ namespace Prime31
 		public static event Action<GooglePurchase> consumePurchaseSucceededEvent;
 		public static event Action<string> consumePurchaseFailedEvent;
 
+		internal static void ClearListeners()
+		{
+			billingSupportedEvent = null;
+			billingNotSupportedEvent = null;
+			queryInventorySucceededEvent = null;
+			queryInventoryFailedEvent = null;
+			purchaseCompleteAwaitingVerificationEvent = null;
+			purchaseSucceededEvent = null;
+			purchaseFailedEvent = null;
+			consumePurchaseSucceededEvent = null;
+			consumePurchaseFailedEvent = null;
+		}
+
 		internal static void RaiseBillingSupported()
 		{
 			if (billingSupportedEvent != null)

@@ -12,7 +12,7 @@ public class ResourcesManifest : MonoBehaviour
 	void Awake()
 	{
 		Instance = this;
-		TextAsset manifest = Resources.Load("ResourcesManifest") as TextAsset;
+		TextAsset manifest = Resources.Load("ResourcesManifest", typeof(TextAsset)) as TextAsset;
 		if (manifest != null && manifest.text != null)
 		{
 			foreach (string line in manifest.text.Split('\n'))

@@ -22,7 +22,7 @@ public class RecruitAllyMenu : AllyMenu
 	{
 		if (recruitCost != null)
 		{
-			recruitCost.text = string.Format("{0:#,0}", myAlly.isStoryCharacter ? 0 : myAlly.coinCost);
+			recruitCost.text = string.Format("{0:#,0}", myAlly.coinCost);
 			Destroy(gemIcon);
 		}
 	}

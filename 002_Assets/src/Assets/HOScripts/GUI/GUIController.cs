@@ -6,7 +6,8 @@ public class GUIController : MonoBehaviour
 	public static GUIController Instance { get; private set; }
 
 	public bool IsActive = true;
-	public LayerMask layerMask = -1;
+	// the GUI layers: taps on them are not map taps
+	public LayerMask layerMask = 1 << LayerMask.NameToLayer("HUD");
 
 	void Awake()
 	{

@@ -230,7 +230,7 @@ public class Ally
     {
         uint endTime = startTime + AllyManager.Instance.idleAllyTime;
         uint now = TimeManager.Instance.getCurrentServerTime();
-        return TimeSpan.FromSeconds(endTime > now ? endTime - now : 0u);
+        return TimeSpan.FromSeconds((long)endTime - now);
     }
 
     public TimeSpan getActiveTimeLeft()

@@ -13,6 +13,19 @@ public class AreaRoom : MonoBehaviour
 		}
 	}
 
+	// Tapping the lock opens the locked room menu, which unlocks the room and removes this lock.
+	void OnGUIButtonClicked(GUIButton b)
+	{
+		if (CityLocation.disableCityButtons || FindObjectOfType(typeof(LockedLocationInfoFiller)) != null)
+		{
+			return;
+		}
+		MenuButtonClickSound.playButtonSound();
+		GameObject menu = Instantiate(Resources.Load("Menus/LockedLocationMenu")) as GameObject;
+		menu.GetComponentInChildren<LockedLocationInfoFiller>().SetCurrentRoom(myRoom, gameObject);
+		TutorialManager.Instance.OnClearTutorial();
+	}
+
 	public void AnimateLock()
 	{
 		if (animation != null)

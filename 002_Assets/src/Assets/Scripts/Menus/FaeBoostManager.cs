@@ -30,17 +30,21 @@ public class FaeBoostManager : MonoBehaviour
 		}
 	}
 
+	private bool Running
+	{
+		get { return BoostEnd > TimeManager.Instance.getCurrentServerTime(); }
+	}
+
+	// The running boost's time left, else the length of the boost on offer (the menu closes when its timer runs out).
 	public float GetTimeLeft()
 	{
-		uint now = TimeManager.Instance.getCurrentServerTime();
-		uint end = BoostEnd;
-		return end > now ? end - now : 0f;
+		return Running ? BoostEnd - TimeManager.Instance.getCurrentServerTime() : boostDuration;
 	}
 
 	// Hide the booster button while a boost runs.
 	public bool DisplayButton()
 	{
-		return GetTimeLeft() <= 0f;
+		return !Running;
 	}
 
 	// Buys the booster with gems; false (and the buy menu) when the player can't pay.
@@ -67,7 +71,7 @@ public class FaeBoostManager : MonoBehaviour
 
 	void Update()
 	{
-		if (TimeManager.Instance != null && AccountStateManager.Instance != null && CharacterManager.Instance != null && GetTimeLeft() > 0f)
+		if (TimeManager.Instance != null && AccountStateManager.Instance != null && CharacterManager.Instance != null && Running)
 		{
 			FillEnergy();
 		}

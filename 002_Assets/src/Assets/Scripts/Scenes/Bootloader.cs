@@ -15,12 +15,12 @@ public class Bootloader : MonoBehaviour
 	{
 		"WebRequestManager", "TimeManager", "SceneManager", "CheatManager", "LGW3IManager",
 		"AccountStateManager", "PlayerStateManager", "PlayerManager", "DefinitionLoader",
-		"QuestManager", "InventoryManager", "CharacterManager", "AllyManager", "TutorialManager",
+		"QuestManager", "AllyManager", "InventoryManager", "CharacterManager", "TutorialManager",
 		"GiftManager", "HallOfFameManager", "RequestList", "StoreManager", "SearchManager",
 		"WebMessenger", "NotificationHandler", "RateThisApp", "SoundManager", "GUIController",
 		"PopupManager", "FriendsManager", "ChatManager", "AchievementSystem", "ResourcesManifest",
 		"FaeBoostManager", "DailyRewardManager", "DailyNewsManager", "ApprehensionManager",
-		"RewardExplosionManager", "PositionManager", "VELTAVIK.UnityVeltavikPlugin"
+		"RewardExplosionManager", "PositionManager", "TapWatcher", "VELTAVIK.UnityVeltavikPlugin"
 	};
 
 	public float ORTHO_SIZE_PHONE_MENU = 300f;
@@ -130,11 +130,18 @@ public class Bootloader : MonoBehaviour
 	private void OnStateLoaded()
 	{
 		Debug.Log("Bootloader: player state loaded for character " + PlayerManager.Instance.CharacterID);
+		// Receipts saved in this character's state and not yet redeemed are sent again.
+		StoreManager.Instance.CheckPendingTransactions();
 	}
 
 	private void OnDefinitionsLoaded()
 	{
 		Debug.Log("Bootloader: definitions loaded");
+	}
+
+	// TutorialManager reads the saved step on OnDefinitionsLoaded, after this component: go on once it has.
+	private void OnTutorialManagerLoaded()
+	{
 		if (Application.loadedLevelName == CHARACTER_SELECT_SCENE)
 		{
 			DoTutorialDrivenLoading();
