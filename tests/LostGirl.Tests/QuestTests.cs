@@ -115,6 +115,7 @@ namespace LostGirl.Tests
 			map.questNotificationPrefab.AddComponent<GUIButton>();
 			Wire(map);
 			map.cityButton.name = "btn_city";
+			Button("btn_caseFiles", hud.transform);
 
 			GameObject framework = Prefab("Prefabs/MissionGivers/Framework");
 			foreach (string mount in new[] { "CharacterMount", "BGMount", "PaperMount" })
@@ -142,11 +143,12 @@ namespace LostGirl.Tests
 			}
 			Button("btn_stopQuestion", conv.transform);
 			Add<BuyItemPopup>(Prefab("Menus/PowerItemBuy_Popup"));
-			foreach (GameObject node in Add<RewardExplosion>(Prefab("Prefabs/RewardExplode")).explosionNodes)
-			{
-				node.AddComponent<GUIButton>();
-				Add<RewardObject>(node);
-			}
+			foreach (string burst in new[] { "Prefabs/RewardExplode", "Prefabs/rewardExplode" })
+				foreach (GameObject node in Add<RewardExplosion>(Prefab(burst)).explosionNodes)
+				{
+					node.AddComponent<GUIButton>();
+					Add<RewardObject>(node);
+				}
 			foreach (string who in new[] { "Trick", "Kenzi", "The Collector" })
 				foreach (Expression e in Enum.GetValues(typeof(Expression)))
 					Add<CharacterInfo>(Prefab("Characters/Prefabs/Expressions/" + who + "/" + e));
@@ -186,7 +188,7 @@ namespace LostGirl.Tests
 		}
 
 		// Boots with a character, presses Play, closes the daily reward and news, and runs the job in the Dal Riata.
-		static void AtTheDal(Action<Game> job)
+		internal static void AtTheDal(Action<Game> job)
 		{
 			using (Game game = new Game())
 			{
@@ -211,7 +213,7 @@ namespace LostGirl.Tests
 			}
 		}
 
-		static T Shown<T>(Game game) where T : Component
+		internal static T Shown<T>(Game game) where T : Component
 		{
 			Assert.True(game.Run(() => Object.FindObjectOfType(typeof(T)) != null), typeof(T).Name + " never showed");
 			return (T)Object.FindObjectOfType(typeof(T));
@@ -293,19 +295,90 @@ namespace LostGirl.Tests
 			Assert.True(QuestManager.Instance.IsCharacterUnlocked("Kenzi"));
 			Assert.True(GameObject.Find("Kenzi").activeInHierarchy);
 
-			// The Collector's idol: too few coins and no gem price open the buy menu; with coins it is bought.
+			// The Collector's idol: too few coins and gems open the buy menu; with both, coins pay for it.
 			Cheat(15);
 			paper = FromNotification(game, 16);
 			Assert.Equal("150", Text(paper.item1Price));
 			PlayerManager.Instance.Coins = 150;
+			PlayerManager.Instance.Gems = 5;
 			EngineHost.Click(paper.item1BuyBtn);
 			Assert.NotNull(GameObject.Find("BuyMenu(Clone)"));
 			Assert.Equal(0, InventoryManager.Instance.GetQuantityOfItem("Goblin Idol"));
 			PlayerManager.Instance.Coins = 200;
+			PlayerManager.Instance.Gems = 6;
 			Press(game, paper, "btn_buy1");
 			Assert.Equal(50, PlayerManager.Instance.Coins);
+			Assert.Equal(6, PlayerManager.Instance.Gems);
 			Assert.Equal(1, InventoryManager.Instance.GetQuantityOfItem("Goblin Idol"));
 			Assert.Equal(QuestStatus.Accepted, DefinitionLoader.Instance.GetAssignment(16).status);
+			});
+		}
+
+		[Fact]
+		public void AMissingItemIsBoughtWithGemsWhenCoinsFallShort()
+		{
+			using (Game game = new Game())
+			{
+				game.BootWithCharacter();
+				BuildPrefabs();
+				Cheat(15);
+				MissionGiver giver = ((GameObject)Object.Instantiate(Resources.Load("Prefabs/MissionGivers/Framework"))).GetComponent<MissionGiver>();
+				giver.OnShowAssignmentInfo(DefinitionLoader.Instance.GetAssignment(16));
+				PlayerManager.Instance.Coins = 150;
+				PlayerManager.Instance.Gems = 6;
+				Press(game, Shown<MissionGiverPaper>(game), "btn_buy1");
+				Assert.Equal(150, PlayerManager.Instance.Coins);
+				Assert.Equal(1, PlayerManager.Instance.Gems);
+				Assert.Equal(1, InventoryManager.Instance.GetQuantityOfItem("Goblin Idol"));
+			}
+		}
+
+		// The case files menu as its prefab holds it: the two tabs, a scroller and a case card.
+		static void CaseFilesPrefab()
+		{
+			GameObject menu = Prefab("Menus/CaseFilesMenu");
+			CaseDisplayMenu m = menu.AddComponent<CaseDisplayMenu>();
+			m.scrollerPrefab = Prefab("Menus/CaseFilesScroller");
+			Transform indicator = Add<Scroller>(m.scrollerPrefab).scrollIndicator;
+			Transform translate = Part("Translate", indicator).transform;
+			Part("joint1", translate);
+			Part("joint2", translate);
+			m.caseDisplayPrefab = Prefab("Menus/CaseDisplay");
+			Add<CaseDisplayPrefab>(m.caseDisplayPrefab);
+			Wire(m);
+			m.backBtn.name = "btn_back";
+			Button("tab_casefiles", m.tabsRoot.transform);
+			Button("tab_mysteries", m.tabsRoot.transform);
+			Button("btn_close", menu.transform);
+		}
+
+		static string[] Cards(Game game, CaseDisplayMenu menu, string tab)
+		{
+			EngineHost.Click(Child(menu, tab));
+			game.Run(() => false, 2);
+			return Object.FindObjectsOfType(typeof(CaseDisplayPrefab)).Select(c => Text(((CaseDisplayPrefab)c).title)).OrderBy(t => t).ToArray();
+		}
+
+		[Fact]
+		public void TheCaseFilesListActiveAndSolvedCasesAndMysteries()
+		{
+			AtTheDal(game =>
+			{
+			CaseFilesPrefab();
+			foreach (string item in new[] { "Torn Note", "Silver Locket", "Sealed Letter:Use" })
+				InventoryManager.Instance.AddItem(item);
+			QuestManager.Instance.CheatProcessCases();
+			Cheat(11);
+			EngineHost.Click(GameObject.Find("btn_caseFiles"));
+			CaseDisplayMenu menu = Shown<CaseDisplayMenu>(game);
+			game.Run(() => false, 2);
+			Assert.Equal(new[] { "1. Trouble at the Dal - COMPLETED", "2. The Collector" }, Cards(game, menu, "tab_casefiles"));
+			Assert.Equal("CASE FILES 1 : 2", Text(menu.titleText));
+			EngineHost.Click(Child(menu, "btn_back"));
+			Assert.Equal(new[] { "Mystery 1" }, Cards(game, menu, "tab_mysteries"));
+			Assert.Equal("MYSTERIES 1 : 1", Text(menu.titleText));
+			EngineHost.Click(Child(menu, "btn_close"));
+			Assert.True(game.Run(() => menu == null));
 			});
 		}
 

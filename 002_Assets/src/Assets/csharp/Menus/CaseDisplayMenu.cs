@@ -14,6 +14,15 @@ public class CaseDisplayMenu : ButtonMenu
 	public Renderer[] requestItems;
 	public GameObject[] xButtons;
 	
+	protected override void Start()
+	{
+		base.Start();
+		caseList = QuestManager.Instance.getActiveCases();
+		mysteryList = QuestManager.Instance.getActiveMysteries();
+		completedCaseList = QuestManager.Instance.GetCompletedCases();
+		completedMysteryList = QuestManager.Instance.GetCompletedMysteries();
+	}
+	
 	protected override void PopulateScroller(string tabName)
 	{
 		if(tabName == "CASE FILES")
