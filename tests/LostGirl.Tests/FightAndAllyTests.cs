@@ -599,6 +599,83 @@ namespace LostGirl.Tests
 			}
 		}
 
+		// A story character standing in the area, tapped as its scene object.
+		static GameObject Npc(string name, Type controller)
+		{
+			GameObject go = Button(null, name);
+			NPCController npc = go.AddComponent(controller) as NPCController;
+			if (npc != null)
+				npc.myCharacterName = name;
+			return (GameObject)Object.Instantiate(go);
+		}
+
+		[Fact]
+		public void DysonRecruitedOnTheMapGrantsHisPowerWithARewardBurst()
+		{
+			QuestTests.AtTheDal(game =>
+			{
+				AllyPrefabs();
+				int wolfSense = Quantity("Wolf Sense");
+				EngineHost.Click(Npc("Dyson", typeof(NPCController)));
+				EngineHost.Click(Child(QuestTests.Shown<RecruitAllyMenu>(game), "btn_recruit"));
+				Assert.True(AllyManager.Instance.IsNPCHired(DefinitionLoader.Instance.GetCharacterInstance("Dyson")));
+				Assert.Equal(wolfSense + 5, Quantity("Wolf Sense"));
+				RewardExplosion burst = (RewardExplosion)Object.FindObjectOfType(typeof(RewardExplosion));
+				Assert.Equal(new[] { true, false, false, false, false, false }, burst.explosionNodes.Select(n => n.activeSelf));
+				Assert.True(DefinitionLoader.Instance.GetAssignment(8).primaryObjective.isComplete);
+			});
+		}
+
+		static void Say(TalkToCallahanMenu menu, string password)
+		{
+			InputField field = menu.GetComponentInChildren<InputField>();
+			EngineHost.Click(field.gameObject);
+			TouchScreenKeyboard k = (TouchScreenKeyboard)typeof(InputField).GetField("keyboard", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(field);
+			k.text = password;
+			k.done = true;
+			EngineHost.RunFrames(2);
+			EngineHost.Click(menu.acceptButton);
+		}
+
+		[Fact]
+		public void CallahansPasswordGivesItsRewardOnlyOnce()
+		{
+			QuestTests.AtTheDal(game =>
+			{
+				TalkToCallahanMenu m = AllyMenu<TalkToCallahanMenu>("Menus/TalkToCallahanMenu");
+				m.acceptButton = Button(m.gameObject, "btn_accept");
+				m.acceptButton_Faded = Part(m.gameObject, "btn_accept_faded");
+				m.inputTextMesh = Part(m.gameObject, "input", typeof(TextMesh), typeof(BoxCollider), typeof(GUIButton), typeof(InputField)).GetComponent<TextMesh>();
+				m.characterStatementTextMesh = Part(m.gameObject, "statement", typeof(TextMesh)).GetComponent<TextMesh>();
+				m.messages = new List<string> { "Never heard of it." };
+				GameObject callahan = Npc("Callahan", typeof(Callahan_NPCController));
+				Callahan_NPCController c = callahan.GetComponent<Callahan_NPCController>();
+				c.myButton = callahan.GetComponent<GUIButton>();
+				c.effect = Part(callahan, "effect", typeof(Animation));
+				EngineHost.RunFrames(1);
+				EngineHost.Click(callahan);
+				TalkToCallahanMenu menu = QuestTests.Shown<TalkToCallahanMenu>(game);
+				EngineHost.RunFrames(2);
+				Assert.False(menu.acceptButton.activeSelf);
+				Say(menu, "open sesame");
+				Assert.Equal("Never heard of it.", menu.characterStatementTextMesh.text);
+				Assert.Equal(0, Quantity("Navy Captains Hat"));
+				Say(menu, "MakeMyDay");
+				Assert.Equal(1, Quantity("Navy Captains Hat"));
+				Assert.False(callahan.activeSelf);
+				Assert.NotNull(Object.FindObjectOfType(typeof(RewardExplosion)));
+				Assert.True(game.Run(() => menu == null));
+
+				// on the next visit he is gone
+				Assert.True(PlayerStateManager.Instance.ContainsEntry("CallahanBonusClaimed"));
+				GameObject again = (GameObject)Object.Instantiate(callahan);
+				again.SetActive(true);
+				EngineHost.RunFrames(1);
+				Assert.False(again.activeSelf);
+				Assert.Equal(1, Quantity("Navy Captains Hat"));
+			});
+		}
+
 		// Another player's character made a friend of this one on the server.
 		static Friend MakeFriend(Game game, int id = 900, string name = "Kara")
 		{

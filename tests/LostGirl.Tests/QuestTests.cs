@@ -367,8 +367,8 @@ namespace LostGirl.Tests
 			CaseFilesPrefab();
 			foreach (string item in new[] { "Torn Note", "Silver Locket", "Sealed Letter:Use" })
 				InventoryManager.Instance.AddItem(item);
-			QuestManager.Instance.CheatProcessCases();
-			Cheat(11);
+			Press(game, Shown<CaseCompleteMenu>(game), "btn_accept");
+			QuestManager.Instance.OnLoadActiveCase(DefinitionLoader.Instance.GetCase(2));
 			EngineHost.Click(GameObject.Find("btn_caseFiles"));
 			CaseDisplayMenu menu = Shown<CaseDisplayMenu>(game);
 			game.Run(() => false, 2);

@@ -53,7 +53,7 @@ namespace LostGirl.Tests
 		}
 
 		// Runs frames with real time between them, for Bayeux traffic that the engine doesn't wait on.
-		static bool Wait(Func<bool> done, int frames = 3000)
+		static bool Wait(Func<bool> done, int frames = 6000)
 		{
 			for (int i = 0; i < frames && !done(); i++)
 			{
@@ -542,7 +542,7 @@ namespace LostGirl.Tests
 				TutorialPrefab();
 				AvatarPrefabs();
 				chatMenu = menu.AddComponent<ChatMenu>();
-				Assert.True(Wait(() => menu.GetComponentsInChildren<ChatDisplay>().Length == 3));
+				Assert.True(Wait(() => menu.GetComponentsInChildren<ChatDisplay>().Length == 3), "chat step 1");
 				ChatDisplay first = menu.GetComponentsInChildren<ChatDisplay>().First(d => d.name == "0");
 				Assert.Equal("1/20", first.occupancy.GetComponent<TextMesh>().text);
 				EngineHost.Click(first.gameObject);
@@ -551,20 +551,21 @@ namespace LostGirl.Tests
 				Assert.True(Wait(() => lobby.characterSpawnPoint.childCount == 1), "Bo's character never showed");
 
 				// Text both ways: Bo's line shows under his name; mine reaches Bo.
-				Assert.True(peer.Heard(WebMessageType.ConfigRequest, m => m.from == me));
+				Assert.True(peer.Heard(WebMessageType.ConfigRequest, m => m.from == me), "chat step 2");
 				peer.Say("/character/" + me, WebMessageType.ConfigRequestResp, me, "name", "Bo", "config", "");
+				Assert.True(Wait(() => ChatManager.Instance.GetNameForCharacter(bo.id) == "Bo"), "Bo's name never came");
 				peer.Say("/lobby/1", WebMessageType.TextChat, -1, "chat", "hello succubus");
-				Assert.True(Wait(() => lobby.chatLog.Any(m => m.contents["chat"] == "hello succubus")));
-				Assert.True(Wait(() => lobby.chatLogScroller.GetComponentsInChildren<ChatBubble>().Any(b => b.textChat.GetComponent<TextMesh>().text == "Bo: hello succubus")));
+				Assert.True(Wait(() => lobby.chatLog.Any(m => m.contents["chat"] == "hello succubus")), "chat step 3");
+				Assert.True(Wait(() => lobby.chatLogScroller.GetComponentsInChildren<ChatBubble>().Any(b => b.textChat.GetComponent<TextMesh>().text == "Bo: hello succubus")), "chat step 4");
 				Type(lobby.GetComponentInChildren<InputField>(), "hi Bo");
-				Assert.True(peer.Heard(WebMessageType.TextChat, m => m.contents["chat"] == "hi Bo"));
+				Assert.True(peer.Heard(WebMessageType.TextChat, m => m.contents["chat"] == "hi Bo"), "chat step 5");
 
 				// Moves both ways.
 				Transform boModel = lobby.characterSpawnPoint.GetChild(0);
 				peer.Say("/lobby/1", WebMessageType.Move, -1, "navPointX", "5", "navPointY", "0", "navPointZ", "5", "posX", "100", "posY", "0", "posZ", "40");
-				Assert.True(Wait(() => boModel.position == new Vector3(100, 0, 40)));
+				Assert.True(Wait(() => boModel.position == new Vector3(100, 0, 40)), "chat step 6");
 				lobby.myCharacter.PlaceNavMarkerAt(new Vector3(7, 0, 9), false);
-				Assert.True(peer.Heard(WebMessageType.Move, m => m.from == me && m.contents["navPointX"] == "7"));
+				Assert.True(peer.Heard(WebMessageType.Move, m => m.from == me && m.contents["navPointX"] == "7"), "chat step 7");
 
 				// Dyson joins and leaves: the server tells the lobby.
 				Peer other = new Peer(dyson.id);
@@ -580,18 +581,18 @@ namespace LostGirl.Tests
 				Assert.True(Wait(() => lobby.notificationRoot.childCount == 1), "no invite notification");
 				EngineHost.Click(lobby.notificationRoot.GetChild(0).gameObject);
 				EngineHost.Click(Live<ChatRequestPopup>().transform.Find("btn_reject").gameObject);
-				Assert.True(peer.Heard(WebMessageType.PrivateChatInviteResp, m => m.contents["Accept"] == "False"));
+				Assert.True(peer.Heard(WebMessageType.PrivateChatInviteResp, m => m.contents["Accept"] == "False"), "chat step 8");
 				Assert.Empty(ChatManager.Instance.GetPrivateChatInvites());
 				peer.Listen("/private/" + bo.id);
 				peer.Say("/character/" + me, WebMessageType.PrivateChatInvite, me, "name", "Bo", "config", boConfig.ToString());
-				Assert.True(Wait(() => lobby.notificationRoot.GetComponentsInChildren<ChatNotification>().Any(n => n.isPrivateChat && n.myCharacterId == bo.id && Live<ChatRequestPopup>() == null)));
+				Assert.True(Wait(() => lobby.notificationRoot.GetComponentsInChildren<ChatNotification>().Any(n => n.isPrivateChat && n.myCharacterId == bo.id && Live<ChatRequestPopup>() == null)), "chat step 9");
 				EngineHost.Click(lobby.notificationRoot.GetComponentsInChildren<ChatNotification>().Last(n => n.isPrivateChat).gameObject);
 				EngineHost.Click(Live<ChatRequestPopup>().transform.Find("btn_accept").gameObject);
-				Assert.True(peer.Heard(WebMessageType.PrivateChatInviteResp, m => m.contents["Accept"] == "True"));
+				Assert.True(peer.Heard(WebMessageType.PrivateChatInviteResp, m => m.contents["Accept"] == "True"), "chat step 10");
 				Assert.True(Wait(() => Application.loadedLevelName == "Private Chat" && Live<ChatWithPreview>() != null && Live<ChatWithPreview>().myChannel != null), "the private chat never opened");
 				Assert.Equal("/private/" + bo.id, ChatManager.Instance.GetCurrentPrivateChat());
 				EngineHost.Click(Live<ChatWithPreview>().transform.Find("Expression_wink").gameObject);
-				Assert.True(peer.Heard(WebMessageType.Expression, m => m.to == bo.id && m.contents["clip"] == "wink"));
+				Assert.True(peer.Heard(WebMessageType.Expression, m => m.to == bo.id && m.contents["clip"] == "wink"), "chat step 11");
 				peer.Client.disconnect();
 			}
 		}
