@@ -127,7 +127,8 @@ namespace LostGirl.Tests
 			locked.lockedBuyItemPrefab = Prefab("Menus/LockedBuyKey");
 			Wire(locked.lockedBuyItemPrefab.AddComponent<LocationLockedBuyKey>());
 			Button("btn_buyFor", locked.lockedBuyItemPrefab.GetComponent<LocationLockedBuyKey>().buyButtonRoot);
-			Menu<BuyItemPopup>("Menus/PowerItemBuy_Popup", "btn_buy", "btn_close");
+			// the item icon sits in its own holder, which a power hides
+			Menu<BuyItemPopup>("Menus/PowerItemBuy_Popup", "btn_buy", "btn_close").itemIcon.transform.parent = Make("itemIconHolder", Prefab("Menus/PowerItemBuy_Popup")).transform;
 			LevelUpMenu levelUp = Menu<LevelUpMenu>("Menus/LevelUpMenu", "btn_close");
 			levelUp.itemPrefab = Prefab("Menus/NowAvailableItem");
 			Wire(levelUp.itemPrefab.AddComponent<NowAvailableItem>());
@@ -468,13 +469,14 @@ namespace LostGirl.Tests
 			Play(game =>
 			{
 				EnterArea(game, Playing);
-				InventoryManager.Instance.AddItem("Dream Visions", 1);
+				InventoryManager.Instance.AddItem("Dream Visions", 2);
 				SearchLounge(game);
 				FindSeekHUD hud = (FindSeekHUD)HUDBase.Instance;
 				Click(game, "tab_faePowers");
 				Assert.True(game.Run(() => hud.faePowersHUD.GetComponentInChildren<DreamVisions>() != null), "no Dream Visions button");
-				EngineHost.Click(hud.faePowersHUD.GetComponentInChildren<DreamVisions>().gameObject);
-				Assert.Equal(0, InventoryManager.Instance.GetQuantityOfItem("Dream Visions"));
+				DreamVisions power = hud.faePowersHUD.GetComponentInChildren<DreamVisions>();
+				EngineHost.Click(power.gameObject);
+				Assert.Equal(1, InventoryManager.Instance.GetQuantityOfItem("Dream Visions"));
 				List<Vector3> shown = new List<Vector3>();
 				foreach (GameObject e in EffectsManager.Instance.effects)
 					shown.Add(e.transform.position);
@@ -488,6 +490,22 @@ namespace LostGirl.Tests
 				game.Run(() => false, 2);
 				Assert.Null(GameObject.Find("Magnifier(Clone)"));
 				Assert.True(CameraZoomer.Instance.enabled);
+				// taps during the 5 s cooldown spend nothing; the cooldown stands still while the buy menu pauses the clock
+				Func<int> tap = () =>
+				{
+					if (!power.gameObject.activeInHierarchy)
+						Click(game, "tab_faePowers");
+					game.Run(() => false, 1);
+					EngineHost.Click(power.gameObject);
+					return InventoryManager.Instance.GetQuantityOfItem("Dream Visions");
+				};
+				Assert.Equal(1, tap());
+				EngineHost.Click(power.transform.Find("buy").gameObject);
+				game.Run(() => false, 200);
+				Click(game, "btn_close");
+				Assert.Equal(1, tap());
+				game.Run(() => false, 150);
+				Assert.Equal(0, tap());
 			});
 		}
 	}
