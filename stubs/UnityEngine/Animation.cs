@@ -42,7 +42,6 @@ namespace UnityEngine
 		public bool enabled { get { return m_playing; } set { m_playing = value; } }
 		public float time { get; set; }
 		public float speed { get; set; } = 1f;
-		public float weight { get; set; } = 1f;
 
 		public float normalizedSpeed
 		{
@@ -97,17 +96,6 @@ namespace UnityEngine
 			s.wrapMode = c.wrapMode != WrapMode.Default ? c.wrapMode : wrapMode;
 			m_states.Add(s);
 			return s;
-		}
-
-		public void AddClip(AnimationClip clip, string newName)
-		{
-			if (clip == null)
-				return;
-			AnimationState s = State(newName, false);
-			if (s != null)
-				s.clip = clip;
-			else
-				AddState(clip, newName);
 		}
 
 		public int GetClipCount()

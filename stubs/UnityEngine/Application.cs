@@ -27,7 +27,6 @@ namespace UnityEngine
 		static string s_level = "";
 		static int s_levelIndex = -1;
 		static readonly List<string> s_levels = new List<string>();
-		static readonly List<AsyncOperation> s_loads = new List<AsyncOperation>();
 
 		public static bool isEditor { get { return false; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
@@ -57,14 +56,6 @@ namespace UnityEngine
 			LoadLevel(index >= 0 && index < s_levels.Count ? s_levels[index] : "Level" + index);
 		}
 
-		public static AsyncOperation LoadLevelAsync(string levelName)
-		{
-			AsyncOperation op = new AsyncOperation();
-			s_loads.Add(op);
-			LoadLevel(levelName);
-			return op;
-		}
-
 		internal static void SetLevel(string name)
 		{
 			s_level = name;
@@ -74,9 +65,6 @@ namespace UnityEngine
 				s_levels.Add(name);
 				s_levelIndex = s_levels.Count - 1;
 			}
-			foreach (AsyncOperation op in s_loads)
-				op.m_done = true;
-			s_loads.Clear();
 		}
 
 		public static void Quit()
@@ -94,7 +82,6 @@ namespace UnityEngine
 		{
 			s_level = "";
 			s_levelIndex = -1;
-			s_loads.Clear();
 		}
 	}
 }

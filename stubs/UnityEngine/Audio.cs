@@ -34,10 +34,6 @@ namespace UnityEngine
 			m_playing = false;
 		}
 
-		public void PlayOneShot(AudioClip clip)
-		{
-		}
-
 		void IEngineTick.Tick(float deltaTime)
 		{
 			if (!m_autoPlayed)

@@ -46,12 +46,6 @@ namespace UnityEngine
 			return done();
 		}
 
-		public static void SetScreenSize(int width, int height)
-		{
-			Screen.s_width = width;
-			Screen.s_height = height;
-		}
-
 		public static void SetMouse(Vector3 screenPosition, bool pressed)
 		{
 			Input.Feed(screenPosition, pressed);

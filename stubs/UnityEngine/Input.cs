@@ -42,7 +42,6 @@ namespace UnityEngine
 		static Vector3 s_prevPos;
 		static readonly HashSet<KeyCode> s_keysWanted = new HashSet<KeyCode>();
 		static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>();
-		static readonly HashSet<KeyCode> s_keysPrev = new HashSet<KeyCode>();
 		internal static GameObject s_pressTarget;
 		internal static GameObject s_downTarget;
 		internal static GameObject s_upTarget;
@@ -52,16 +51,6 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return button >= 0 && button < 3 && s_now[button] && !s_prev[button]; }
 		public static bool GetMouseButtonUp(int button) { return button >= 0 && button < 3 && !s_now[button] && s_prev[button]; }
 		public static bool GetKey(KeyCode key) { return s_keys.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return s_keys.Contains(key) && !s_keysPrev.Contains(key); }
-
-		public static float GetAxis(string axisName)
-		{
-			if (axisName == "Horizontal")
-				return (GetKey(KeyCode.RightArrow) || GetKey(KeyCode.D) ? 1f : 0f) - (GetKey(KeyCode.LeftArrow) || GetKey(KeyCode.A) ? 1f : 0f);
-			if (axisName == "Vertical")
-				return (GetKey(KeyCode.UpArrow) || GetKey(KeyCode.W) ? 1f : 0f) - (GetKey(KeyCode.DownArrow) || GetKey(KeyCode.S) ? 1f : 0f);
-			return 0f;
-		}
 
 		public static int touchCount { get { return s_now[0] || s_prev[0] ? 1 : 0; } }
 
@@ -108,8 +97,6 @@ namespace UnityEngine
 			}
 			s_prevPos = s_pos;
 			s_pos = s_wantedPos;
-			s_keysPrev.Clear();
-			s_keysPrev.UnionWith(s_keys);
 			s_keys.Clear();
 			s_keys.UnionWith(s_keysWanted);
 		}
@@ -146,7 +133,6 @@ namespace UnityEngine
 			s_wantedPos = s_pos = s_prevPos = Vector3.zero;
 			s_keysWanted.Clear();
 			s_keys.Clear();
-			s_keysPrev.Clear();
 			s_pressTarget = s_downTarget = s_upTarget = null;
 		}
 	}

@@ -21,11 +21,6 @@ namespace UnityEngine
 		internal virtual string GetName() { return m_name; }
 		internal virtual void SetName(string value) { m_name = value; }
 
-		public int GetInstanceID()
-		{
-			return m_id;
-		}
-
 		public override int GetHashCode()
 		{
 			return m_id;

@@ -70,7 +70,6 @@ namespace UnityEngine
 		public static float GetFloat(string key, float defaultValue) { return Get(key, defaultValue); }
 		public static string GetString(string key) { return Get(key, ""); }
 		public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
-		public static void SetInt(string key, int value) { Set(key, value); }
 		public static void SetFloat(string key, float value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value ?? ""); }
 
@@ -78,12 +77,6 @@ namespace UnityEngine
 		{
 			lock (s_lock)
 				return Values.ContainsKey(key);
-		}
-
-		public static void DeleteKey(string key)
-		{
-			lock (s_lock)
-				Values.Remove(key);
 		}
 
 		public static void DeleteAll()
