@@ -12,7 +12,9 @@ static class Program
 		EngineHost.RunUntil(() => GameObject.Find("btn_playMission") != null, frames);
 		if (GameObject.Find("btn_playMission") != null)
 			EngineHost.Click(GameObject.Find("btn_playMission"));
-		EngineHost.RunUntil(() => EngineHost.QuitRequested, frames);
+		// At the frame limit the player quits the game, as Unity ends it.
+		if (!EngineHost.RunUntil(() => EngineHost.QuitRequested, frames))
+			Application.Quit();
 		Debug.Log("Player: stopped in scene " + Application.loadedLevelName + " after " + Time.frameCount + " frames");
 		return 0;
 	}

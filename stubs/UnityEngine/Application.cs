@@ -69,6 +69,7 @@ namespace UnityEngine
 
 		public static void Quit()
 		{
+			Engine.CallAll("OnApplicationQuit");
 			PlayerPrefs.Save();
 			EngineHost.QuitRequested = true;
 		}

@@ -444,7 +444,7 @@ namespace UnityEngine
 			}
 		}
 
-		static void CallAll(string method)
+		internal static void CallAll(string method)
 		{
 			foreach (MonoBehaviour mb in s_behaviours.ToArray())
 				if (mb.m_started && !mb.m_destroyed && mb.m_enabled && mb.gameObject.activeInHierarchy)

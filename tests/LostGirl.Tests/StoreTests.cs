@@ -11,6 +11,7 @@ namespace LostGirl.Tests
 	{
 		static int parts;
 		const string Gems10 = "com.dravador.lostgirl.gems.small";
+		const string Coins1000 = "com.dravador.lostgirl.coins.small";
 
 		static PlayerManager Player => PlayerManager.Instance;
 		static int Qty(string item) => InventoryManager.Instance.GetQuantityOfItem(item);
@@ -132,7 +133,7 @@ namespace LostGirl.Tests
 
 		static void Verify(Game game)
 		{
-			game.Service<GameServer.Store>().VerifyReceipt = form => form["signature"] == GoogleIAB.TestSignature && form["product_id"] == Gems10;
+			game.Service<GameServer.Store>().VerifyReceipt = form => form["signature"] == GoogleIAB.TestSignature && (form["product_id"] == Gems10 || form["product_id"] == Coins1000);
 		}
 
 		[Fact]
@@ -261,6 +262,18 @@ namespace LostGirl.Tests
 				GoogleIAB.queryInventory(new[] { Gems10 });
 				GoogleIABManager.queryInventorySucceededEvent -= inventory;
 				Assert.Empty(owned);
+
+				// Coins from a pack are kept without saving; the game quits, and the next start has them.
+				int coins = Player.Coins;
+				GoogleIAB.TestMarkPaid(Coins1000);
+				Click(game, menu.coinButtons[0]);
+				Assert.True(game.Run(() => Player.Coins == coins + 1000 && Pending().Count == 0));
+				Application.Quit();
+				Assert.True(EngineHost.QuitRequested);
+				EngineHost.Reset();
+				Host.Start(game.Url);
+				Assert.True(game.Run(() => GameObject.Find("btn_playMission") != null));
+				Assert.Equal(coins + 1000, Player.Coins);
 			}
 		}
 
@@ -278,6 +291,14 @@ namespace LostGirl.Tests
 				game.Run(() => false, 60);
 				Assert.Equal(gems, Player.Gems);
 				string receipt = Assert.Single(Pending());
+
+				// A redemption that fails (the server errs) ends only the store for this run; the receipt waits.
+				game.Service<GameServer.Store>().VerifyReceipt = form => throw new InvalidOperationException("server down");
+				StoreManager store = StoreManager.Instance;
+				store.CheckPendingTransactions();
+				Assert.True(game.Run(() => store == null));
+				Assert.True(Bootloader.Instance != null && WebRequestManager.Instance != null);
+				Assert.Equal(receipt, Assert.Single(Pending()));
 
 				// The next start, against the same server, which now verifies the receipt.
 				Verify(game);

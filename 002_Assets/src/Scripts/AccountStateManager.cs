@@ -11,6 +11,7 @@ public class AccountStateManager : MonoBehaviour
 
 	private Dictionary<string, string> entries = new Dictionary<string, string>();
 	private uint timestamp;
+	private bool unsaved;
 
 	public CharacterResponse[] selectableCharacters = new CharacterResponse[0];
 	public int charSlotPrice;
@@ -53,7 +54,17 @@ public class AccountStateManager : MonoBehaviour
 	public void AddEntry(string key, string value, bool saveNow)
 	{
 		entries[key] = value;
+		unsaved = !saveNow;
 		if (saveNow)
+		{
+			Save();
+		}
+	}
+
+	// Unity sends this to every live script before the game quits: entries kept without saving are written now.
+	void OnApplicationQuit()
+	{
+		if (unsaved)
 		{
 			Save();
 		}

@@ -68,6 +68,13 @@ public class Bootloader : MonoBehaviour
 			{
 				Debug.LogWarning("Bootloader: no class " + managerName + " in this build");
 			}
+			else if (managerType == typeof(StoreManager))
+			{
+				// StoreManager ends its own object when a redemption fails: a child of this one, still reached by BroadcastMessage.
+				GameObject store = new GameObject(managerName);
+				store.transform.parent = transform;
+				store.AddComponent(managerType);
+			}
 			else if (GetComponent(managerType) == null)
 			{
 				gameObject.AddComponent(managerType);
