@@ -722,15 +722,15 @@ namespace LostGirl.Tests
 				hale = (GameObject)Object.Instantiate(hale);
 				EngineHost.Click(hale);
 				RecruitAllyMenu menu = (RecruitAllyMenu)Object.FindObjectOfType(typeof(RecruitAllyMenu));
-				Assert.Equal("Happy to help. For a fee.", Shown(menu.hireText));
-				Assert.Equal("150", menu.recruitCost.text);
+				Assert.Equal("Happy to help. This one's on the house.", Shown(menu.hireText));
+				Assert.Equal("0", menu.recruitCost.text);
 				EngineHost.Click(Child(menu, "btn_recruit"));
 				Assert.True(AllyManager.Instance.IsNPCHired(DefinitionLoader.Instance.GetCharacterInstance("Hale")));
-				Assert.Equal(150, PlayerManager.Instance.Coins);
+				Assert.Equal(300, PlayerManager.Instance.Coins);
 				EngineHost.RunFrames(1);
 				Assert.True(menu == null);
 				PlayerManager.Instance.Coins += 100;
-				Assert.Equal(260, PlayerManager.Instance.Coins);
+				Assert.Equal(410, PlayerManager.Instance.Coins);
 
 				// a friend is picked from the friends list and hired
 				Friend kara = MakeFriend(game);
@@ -741,7 +741,7 @@ namespace LostGirl.Tests
 				EngineHost.RunFrames(2);
 				Assert.Equal("Kara", Shown(menu.customNameplateMount.GetComponentInChildren<TextProcessor>()));
 				EngineHost.Click(Child(menu, "btn_recruit"));
-				Assert.Equal(160, PlayerManager.Instance.Coins);
+				Assert.Equal(310, PlayerManager.Instance.Coins);
 				Assert.Equal(wolfSense + 5, Quantity("Wolf Sense"));
 				Assert.Single(AllyManager.Instance.GetFriendAllies());
 				Assert.Contains("\"name\":\"900\"", PlayerStateManager.Instance.GetEntry("ALLIES"));

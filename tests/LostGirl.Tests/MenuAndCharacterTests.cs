@@ -227,6 +227,7 @@ namespace LostGirl.Tests
 				Assert.True(game.Run(() => Application.loadedLevelName == "Dal Riata Loader"));
 				Assert.StartsWith(config.name + ":" + config.faeType + ":" + config.face, Assert.Single(Server(game).Characters.Values).config);
 				Assert.Contains(QuestManager.Instance.getActiveAssignments(), a => a.id == 3);
+				Assert.DoesNotContain(QuestManager.Instance.getActiveAssignments(), a => a.id == 1);
 				Assert.Equal(QuestStatus.Done, DefinitionLoader.Instance.GetAssignment(2).status);
 				Assert.Equal(TutorialStep.After, TutorialManager.Instance.CurrentTutorialStep);
 			}

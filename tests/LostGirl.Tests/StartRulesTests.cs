@@ -188,6 +188,18 @@ namespace LostGirl.Tests
 					quit.AddComponent<GUIButton>();
 					EngineHost.Click(quit);
 					Assert.True(EngineHost.QuitRequested);
+
+					// The host runs on: Retry, once the server answers, runs the start again to the main menu and Play.
+					failing = 0;
+					GameObject retry = new GameObject("btn_retry");
+					retry.transform.parent = error.transform;
+					retry.AddComponent<BoxCollider>();
+					retry.AddComponent<GUIButton>();
+					EngineHost.Click(retry);
+					Assert.True(game.Run(() => GameObject.Find("btn_playMission") != null));
+					EngineHost.Click(GameObject.Find("btn_playMission"));
+					Assert.True(game.Run(() => Application.loadedLevelName == "CharacterSelector"));
+					Assert.NotEmpty(DefinitionLoader.Instance.GetItemsOfType(ItemType.Energy));
 				}
 			}
 			finally

@@ -48,6 +48,11 @@ public class CheatManager : MonoBehaviour
 			QuestManager.Instance.OnLoadActiveAssignment(start);
 		}
 		SyncTutorialStep(startAtMission);
+	}
+
+	// QuestManager reads the cheat on OnDefinitionsLoaded; TutorialManager answers after it, and the cheat ends here.
+	void OnTutorialManagerLoaded()
+	{
 		goToMissionCheatState = false;
 	}
 

@@ -157,6 +157,15 @@ public class Bootloader : MonoBehaviour
 
 	public void DoTutorialDrivenLoading()
 	{
+		// Retry on the offline error before the start has finished: the start runs again from the guest sign-in.
+		if (!earlyDefinitionsLoaded || !accountStateLoaded)
+		{
+			Debug.Log("Bootloader: the start has not finished, signing in again");
+			TimeManager.Instance.UpdateServerTime();
+			PlayerManager.Instance.StartCoroutine("DoLogin");
+			return;
+		}
+
 		if (PlayerManager.Instance.CharacterID < 0)
 		{
 			Debug.Log("Bootloader: no character chosen, loading " + CHARACTER_SELECT_SCENE);
