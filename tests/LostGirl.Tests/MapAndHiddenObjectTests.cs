@@ -129,7 +129,8 @@ namespace LostGirl.Tests
 			Button("btn_buyFor", locked.lockedBuyItemPrefab.GetComponent<LocationLockedBuyKey>().buyButtonRoot);
 			// the item icon sits in its own holder, which a power hides
 			Menu<BuyItemPopup>("Menus/PowerItemBuy_Popup", "btn_buy", "btn_close").itemIcon.transform.parent = Make("itemIconHolder", Prefab("Menus/PowerItemBuy_Popup")).transform;
-			LevelUpMenu levelUp = Menu<LevelUpMenu>("Menus/LevelUpMenu", "btn_close");
+			LevelUpMenu levelUp = Menu<LevelUpMenu>("Menus/LevelUpMenu", "btn_close", "btn_share");
+			Button("btn_photo", hud);
 			levelUp.itemPrefab = Prefab("Menus/NowAvailableItem");
 			Wire(levelUp.itemPrefab.AddComponent<NowAvailableItem>());
 		}
@@ -377,6 +378,44 @@ namespace LostGirl.Tests
 				Click(game, "btn_close");
 				Assert.True(game.Run(() => Object.FindObjectOfType(typeof(LevelUpMenu)) == null));
 				Assert.Equal("1", PlayerStateManager.Instance.GetEntry("unusedUpgradePoints", "0"));
+			});
+		}
+
+		[Fact]
+		public void FacebookShareFromTheLevelUpMenuScreenshotFromTheMapAndInvite()
+		{
+			Play(game =>
+			{
+				EnterArea(game, Playing);
+				GameServer.GameState state = game.Service<GameServer.GameState>();
+				// The share signs in the stand-in's account of this device: a gem, a Facebook post counted, the account's id on the server.
+				PlayerManager.Instance.CurrentXP = 120;
+				Assert.True(game.Run(() => Object.FindObjectOfType(typeof(LevelUpMenu)) != null), "the level up menu never showed");
+				game.Run(() => false, 2);
+				int gems = PlayerManager.Instance.Gems;
+				Click(game, "btn_share");
+				Assert.True(game.Run(() => Object.FindObjectOfType(typeof(LevelUpMenu)) == null), "the share never closed the menu");
+				Assert.Equal(gems + 1, PlayerManager.Instance.Gems);
+				Assert.True(DefinitionLoader.Instance.GetAchievementGroup((int)Achievement.Goal.FacebookPosts).steps[0].complete);
+				Assert.True(game.Run(() => { lock (state) return state.ByEmail.Values.Any(a => a.facebook_id == SystemInfo.deviceUniqueIdentifier); }));
+
+				// A screenshot from the map HUD, posted with the publish permission asked for on the way, is among the account's photos.
+				bool posted = false;
+				SocialNetworking.FacebookMgr.onWallPostDidComplete = () => posted = true;
+				Click(game, "btn_photo");
+				Assert.True(game.Run(() => posted), "the screenshot was never posted");
+				List<object> photos = null;
+				Prime31.Facebook.instance.graphRequest("me/photos", (error, answer) => photos = (List<object>)((Dictionary<string, object>)answer)["data"]);
+				Assert.True(game.Run(() => photos != null));
+				Assert.Contains(photos, p => (string)((Dictionary<string, object>)p)["message"] == "This is a screenshot from Lost Girl!");
+
+				// An invite completes.
+				string invited = null;
+				Action<string> done = url => invited = url;
+				Prime31.FacebookManager.dialogCompletedWithUrlEvent += done;
+				SocialNetworking.FacebookMgr.InviteFriends();
+				Assert.True(game.Run(() => invited != null), "the invite never completed");
+				Prime31.FacebookManager.dialogCompletedWithUrlEvent -= done;
 			});
 		}
 

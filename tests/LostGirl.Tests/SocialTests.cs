@@ -1,29 +1,18 @@
-// The social jobs: friends, gifts, chat, achievements and Facebook, run through the game's own menus and managers against the GameServer stand-in.
+// The social jobs: friends, gifts, chat and achievements, run through the game's own menus and managers against the GameServer stand-in.
 using System.Net.Http;
 using System.Text.Json;
 using Cometd.Bayeux;
 using Cometd.Bayeux.Client;
 using Cometd.Client;
 using Cometd.Client.Transport;
-using Prime31;
 using UnityEngine;
 using Xunit;
 
 namespace LostGirl.Tests
 {
-	public class SocialTests : IDisposable
+	public class SocialTests
 	{
 		static readonly HttpClient http = new HttpClient();
-
-		public SocialTests()
-		{
-			FacebookAndroid.TestReset();
-		}
-
-		public void Dispose()
-		{
-			FacebookAndroid.TestReset();
-		}
 
 		// A second player made through the server's REST paths: (auth token, character id).
 		static (string token, int id) Other(Game game, string name)
@@ -325,15 +314,19 @@ namespace LostGirl.Tests
 				Assert.Equal(2, PlayerManager.Instance.Gems);
 				Assert.True(game.Run(() => Entries<FriendCardDisplay>(menu).Count == 1));
 
-				// Search by name, with a Facebook friend list from the stand-in.
-				FacebookAndroid.TestLogIn("token", "user_friends");
-				Facebook.TestAnswers["me/friends"] = new Dictionary<string, object> { { "data", new List<object> { new Dictionary<string, object> { { "id", "fb7" }, { "name", "Tamsin" }, { "username", "tamsin" } } } } };
+				// Search by name: the Facebook stand-in signs in the device's account, which has no friends; the server finds the player.
 				EngineHost.Click(menu.backBtn.gameObject);
 				EngineHost.Click(GameObject.Find("tab_search"));
 				menu.searchText.textMesh.text = "ha";
-				EngineHost.Click(Button("btn_Search", menu.transform).gameObject);
+				GameObject search = Button("btn_Search", menu.transform).gameObject;
+				EngineHost.Click(search);
 				Assert.True(game.Run(() => Entries<FriendSearchCardDisplay>(menu).Count > 0));
 				Assert.Equal("Hale", Entries<FriendSearchCardDisplay>(menu).Single().friendName.GetComponent<TextMesh>().text);
+				// A name with no match shows nothing.
+				game.Run(() => false, 90);
+				menu.searchText.textMesh.text = "zz";
+				EngineHost.Click(search);
+				Assert.True(game.Run(() => Entries<FriendSearchCardDisplay>(menu).Count == 0));
 			}
 		}
 
@@ -661,25 +654,11 @@ namespace LostGirl.Tests
 		}
 
 		[Fact]
-		public void FacebookPostAndInviteRatingsPushPopupOfflineRetryAndExitMenu()
+		public void RatingsPushPopupOfflineRetryAndExitMenu()
 		{
 			using (Game game = new Game())
 			{
 				game.BootWithCharacter();
-				GameServer.GameState state = game.Service<GameServer.GameState>();
-				// Facebook: not logged in, the post fails and earns nothing; logged in, a gem and the player's Facebook id.
-				int gems = PlayerManager.Instance.Gems;
-				SocialNetworking.FacebookMgr.DisplayComposer();
-				Assert.False(SocialNetworking.FacebookMgr.InviteFriends());
-				Assert.Equal(gems, PlayerManager.Instance.Gems);
-				FacebookAndroid.TestLogIn("token", "publish_stream");
-				Facebook.TestAnswers["me"] = new Dictionary<string, object> { { "id", "fb42" }, { "name", "Kenzi" } };
-				SocialNetworking.FacebookMgr.DisplayComposer();
-				Assert.Equal(gems + 1, PlayerManager.Instance.Gems);
-				Assert.True(game.Run(() => { lock (state) return state.ByEmail.Values.Any(a => a.facebook_id == "fb42"); }));
-				FacebookAndroid.TestLogIn("token", "publish_stream");
-				Assert.True(SocialNetworking.FacebookMgr.InviteFriends());
-
 				// Rate the app: asked once the last asking is over two hours old, then not again.
 				uint now = TimeManager.Instance.getCurrentServerTime();
 				PlayerPrefs.SetFloat("RTALastPestered", now - 3 * 60 * 60);

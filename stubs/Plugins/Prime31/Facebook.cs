@@ -1,4 +1,4 @@
-// Stand-in for Prime31's Facebook Graph client: answers only from TestAnswers, and only in a session a test opened.
+// Stand-in for Prime31's Facebook Graph client: answers on a later frame from the FacebookAndroid stand-in's local account, whose posts it keeps in memory.
 using System;
 using System.Collections.Generic;
 
@@ -8,8 +8,9 @@ namespace Prime31
 	{
 		public static readonly Facebook instance = new Facebook();
 
-		// Test hook: Graph answers by path ("me", "me/friends", "me/feed", "me/photos"...), the query string left out.
-		public static readonly Dictionary<string, object> TestAnswers = new Dictionary<string, object>();
+		// The account's posts by edge: "feed" (messages, feed dialogs) and "photos" (images).
+		readonly Dictionary<string, List<object>> posts = new Dictionary<string, List<object>> { { "feed", new List<object>() }, { "photos", new List<object>() } };
+		int lastPost;
 
 		public string accessToken
 		{
@@ -18,12 +19,12 @@ namespace Prime31
 
 		public void postMessage(string message, Action<string, object> completionHandler)
 		{
-			graphRequest("me/feed", HTTPVerb.POST, completionHandler);
+			graphRequest("me/feed", HTTPVerb.POST, new Dictionary<string, object> { { "message", message } }, completionHandler);
 		}
 
 		public void postImage(byte[] image, string message, Action<string, object> completionHandler)
 		{
-			graphRequest("me/photos", HTTPVerb.POST, completionHandler);
+			graphRequest("me/photos", HTTPVerb.POST, new Dictionary<string, object> { { "message", message }, { "source", image } }, completionHandler);
 		}
 
 		public void graphRequest(string path, Action<string, object> completionHandler)
@@ -39,22 +40,42 @@ namespace Prime31
 		public void graphRequest(string path, HTTPVerb verb, Dictionary<string, object> parameters, Action<string, object> completionHandler)
 		{
 			string key = path.Split('?')[0].Trim('/');
-			object answer;
-			string error = null;
-			if (!FacebookAndroid.isSessionValid())
-				error = FacebookAndroid.NotLoggedIn;
-			else if (!TestAnswers.TryGetValue(key, out answer))
-				error = "400: no test answer for " + key;
-			else
+			FacebookManager.Later(() =>
 			{
+				object answer = null;
+				string error = null;
+				if (!FacebookAndroid.isSessionValid())
+					error = FacebookAndroid.NotLoggedIn;
+				else if ((answer = Answer(key, verb, parameters)) == null)
+					error = "404: no Graph path " + verb + " " + key;
+				if (debugRequests)
+					UnityEngine.Debug.Log("Facebook " + verb + " " + key + ": " + (error ?? "done"));
 				if (completionHandler != null)
-					completionHandler(null, answer);
-				return;
-			}
-			if (debugRequests)
-				UnityEngine.Debug.Log("Facebook " + verb + " " + key + ": " + error);
-			if (completionHandler != null)
-				completionHandler(error, null);
+					completionHandler(error, answer);
+			});
+		}
+
+		object Answer(string key, HTTPVerb verb, Dictionary<string, object> parameters)
+		{
+			if (key == "me" && verb == HTTPVerb.GET)
+				return new Dictionary<string, object> { { "id", FacebookAndroid.UserId }, { "name", FacebookAndroid.UserName } };
+			// a local account has no friends, and so no app requests from them
+			if ((key == "me/friends" || key == "me/apprequests") && verb == HTTPVerb.GET)
+				return new Dictionary<string, object> { { "data", new List<object>() } };
+			string edge = key.StartsWith("me/") ? key.Substring(3) : key;
+			if (!posts.ContainsKey(edge))
+				return null;
+			if (verb == HTTPVerb.GET)
+				return new Dictionary<string, object> { { "data", new List<object>(posts[edge]) } };
+			return new Dictionary<string, object> { { "id", Publish(edge, parameters) } };
+		}
+
+		internal string Publish(string edge, Dictionary<string, object> parameters)
+		{
+			Dictionary<string, object> post = parameters != null ? new Dictionary<string, object>(parameters) : new Dictionary<string, object>();
+			post["id"] = FacebookAndroid.UserId + "_" + ++lastPost;
+			posts[edge].Add(post);
+			return (string)post["id"];
 		}
 	}
 }

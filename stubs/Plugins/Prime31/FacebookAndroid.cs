@@ -1,4 +1,5 @@
-// Stand-in for Prime31's FacebookAndroid: no Facebook here, so never logged in unless a test calls TestLogIn.
+// Stand-in for Prime31's FacebookAndroid: no Facebook here; login() opens a session for a local account of this device, with no friends.
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -7,83 +8,86 @@ namespace Prime31
 	public static class FacebookAndroid
 	{
 		internal const string NotLoggedIn = "400: not logged in";
-		static string testAccessToken;
+		internal const string UserName = "Lost Girl Player";
+		static string accessToken;
 		static List<object> permissions = new List<object>();
-		static bool sessionOpen;
-
-		// Test hook: gives the stand-in a Facebook account; opens a session now and on each later login().
-		public static void TestLogIn(string accessToken, params string[] grantedPermissions)
-		{
-			testAccessToken = accessToken;
-			permissions = new List<object>(grantedPermissions);
-			sessionOpen = true;
-		}
-
-		// Test hook: forgets the account, the session and the Graph answers.
-		public static void TestReset()
-		{
-			testAccessToken = null;
-			permissions = new List<object>();
-			sessionOpen = false;
-			Facebook.TestAnswers.Clear();
-		}
 
 		internal static string AccessToken
 		{
-			get { return sessionOpen ? testAccessToken : string.Empty; }
+			get { return accessToken ?? string.Empty; }
+		}
+
+		// The local account's id: this device's.
+		internal static string UserId
+		{
+			get { return SystemInfo.deviceUniqueIdentifier; }
 		}
 
 		public static void init(bool printDebugOutput)
 		{
-			Debug.Log("FacebookAndroid.init (stand-in)");
+			Debug.Log("FacebookAndroid.init (stand-in: a local account of this device)");
 		}
 
 		public static bool isSessionValid()
 		{
-			return sessionOpen;
+			return accessToken != null;
 		}
 
 		public static List<object> getSessionPermissions()
 		{
-			return sessionOpen ? new List<object>(permissions) : new List<object>();
+			return new List<object>(permissions);
 		}
 
+		// Opens a session with no permissions asked for; the answer comes on a later frame.
 		public static void login()
 		{
-			if (testAccessToken == null)
+			FacebookManager.Later(() =>
 			{
-				Debug.Log("FacebookAndroid.login: no Facebook account on this device (stand-in)");
-				FacebookManager.RaiseLoginFailed(new P31Error(NotLoggedIn));
-				return;
-			}
-			sessionOpen = true;
-			FacebookManager.RaiseSessionOpened();
+				accessToken = Guid.NewGuid().ToString("N");
+				permissions = new List<object>();
+				FacebookManager.RaiseSessionOpened();
+			});
 		}
 
 		public static void logout()
 		{
-			sessionOpen = false;
+			accessToken = null;
+			permissions = new List<object>();
 		}
 
+		// A feed dialog publishes to the account's feed; other dialogs (app requests) have no friends to reach and complete.
 		public static void showDialog(string dialogType, Dictionary<string, string> parameters)
 		{
-			if (!sessionOpen)
-				FacebookManager.RaiseDialogFailed(new P31Error(NotLoggedIn));
-			else
-				FacebookManager.RaiseDialogCompleted("fbconnect://success?dialog=" + dialogType);
+			FacebookManager.Later(() =>
+			{
+				if (!isSessionValid())
+					FacebookManager.RaiseDialogFailed(new P31Error(NotLoggedIn));
+				else if (dialogType == "feed")
+				{
+					Dictionary<string, object> post = new Dictionary<string, object>();
+					foreach (KeyValuePair<string, string> p in parameters)
+						post[p.Key] = p.Value;
+					FacebookManager.RaiseDialogCompleted("fbconnect://success?post_id=" + Facebook.instance.Publish("feed", post));
+				}
+				else
+					FacebookManager.RaiseDialogCompleted("fbconnect://success");
+			});
 		}
 
 		public static void reauthorizeWithPublishPermissions(string[] publishPermissions, FacebookSessionDefaultAudience audience)
 		{
-			if (!sessionOpen)
+			FacebookManager.Later(() =>
 			{
-				FacebookManager.RaiseReauthorization(new P31Error(NotLoggedIn));
-				return;
-			}
-			foreach (string p in publishPermissions)
-				if (!permissions.Contains(p))
-					permissions.Add(p);
-			FacebookManager.RaiseReauthorization(null);
+				if (!isSessionValid())
+				{
+					FacebookManager.RaiseReauthorization(new P31Error(NotLoggedIn));
+					return;
+				}
+				foreach (string p in publishPermissions)
+					if (!permissions.Contains(p))
+						permissions.Add(p);
+				FacebookManager.RaiseReauthorization(null);
+			});
 		}
 	}
 }

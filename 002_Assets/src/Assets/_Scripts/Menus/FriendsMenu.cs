@@ -223,15 +223,15 @@ public class FriendsMenu : ButtonMenu {
 	}
 	
 	private void FacebookFriendInfoParser(string str, object obj) {
+		if(FriendsManager.Instance.FacebookFriendList == null) {
+			FriendsManager.Instance.FacebookFriendList = new Dictionary<string, FacebookFriendEntry>();
+		}
 		foreach(KeyValuePair<string,object> kvp in obj as Dictionary<string, object>) {
 			Debug.Log("Key: " + kvp.Key + ". Value: " + kvp.Value);	
 			if(kvp.Value is List<object>) {
 				foreach(object o in kvp.Value as List<object>) {
 					if(o is Dictionary<string, object>) {
 						Dictionary<string, object> temp = o as Dictionary<string, object>;
-						if(FriendsManager.Instance.FacebookFriendList == null) {
-							FriendsManager.Instance.FacebookFriendList = new Dictionary<string, FacebookFriendEntry>();
-						}
 						FriendsManager.Instance.FacebookFriendList.Add(temp["id"].ToString(), new FacebookFriendEntry(temp["id"].ToString(), temp["name"].ToString(), temp["username"].ToString()));
 					} else {
 						Debug.Log(o);
