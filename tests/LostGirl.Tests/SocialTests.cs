@@ -635,8 +635,8 @@ namespace LostGirl.Tests
 				TutorialPrefab();
 				AchievementsMenu awards = menu.AddComponent<AchievementsMenu>();
 				EngineHost.Step();
-				Assert.Equal("AWARDS EARNED: 2 OF 4", awards.medalsProgress.GetComponent<TextMesh>().text);
-				Assert.Equal(4, menu.GetComponentsInChildren<AchievementDisplay>().Length);
+				Assert.Equal("AWARDS EARNED: 2 OF 5", awards.medalsProgress.GetComponent<TextMesh>().text);
+				Assert.Equal(5, menu.GetComponentsInChildren<AchievementDisplay>().Length);
 
 				// Hall of fame: progress posted for both periods, and my page read back.
 				HallOfFameManager.Instance.CurrentXP = 120;
