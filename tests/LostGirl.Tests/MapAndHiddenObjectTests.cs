@@ -404,10 +404,14 @@ namespace LostGirl.Tests
 				SocialNetworking.FacebookMgr.onWallPostDidComplete = () => posted = true;
 				Click(game, "btn_photo");
 				Assert.True(game.Run(() => posted), "the screenshot was never posted");
-				List<object> photos = null;
-				Prime31.Facebook.instance.graphRequest("me/photos", (error, answer) => photos = (List<object>)((Dictionary<string, object>)answer)["data"]);
-				Assert.True(game.Run(() => photos != null));
-				Assert.Contains(photos, p => (string)((Dictionary<string, object>)p)["message"] == "This is a screenshot from Lost Girl!");
+				Func<string, List<object>> posts = edge =>
+				{
+					List<object> data = null;
+					Prime31.Facebook.instance.graphRequest("me/" + edge, (error, answer) => data = (List<object>)((Dictionary<string, object>)answer)["data"]);
+					Assert.True(game.Run(() => data != null));
+					return data;
+				};
+				Assert.Contains(posts("photos"), p => (string)((Dictionary<string, object>)p)["message"] == "This is a screenshot from Lost Girl!");
 
 				// An invite completes.
 				string invited = null;
@@ -416,6 +420,30 @@ namespace LostGirl.Tests
 				SocialNetworking.FacebookMgr.InviteFriends();
 				Assert.True(game.Run(() => invited != null), "the invite never completed");
 				Prime31.FacebookManager.dialogCompletedWithUrlEvent -= done;
+
+				// The Facebook menu: send with nothing typed posts nothing; a typed message reaches the feed for one gem, and the menu closes.
+				GameObject prefab = Prefab("Menus/FacebookMenu");
+				Button("send_btn", prefab);
+				Button("cancel_btn", prefab);
+				GameObject field = Button("messageField", prefab);
+				field.AddComponent<TextMesh>();
+				field.AddComponent<InputField>();
+				prefab.AddComponent<FacebookMenu>();
+				FacebookMenu menu = ((GameObject)Object.Instantiate(prefab)).GetComponent<FacebookMenu>();
+				int feed = posts("feed").Count;
+				gems = PlayerManager.Instance.Gems;
+				Click(game, "send_btn");
+				game.Run(() => false, 5);
+				Assert.True(menu != null, "an empty message closed the menu");
+				Assert.Equal(feed, posts("feed").Count);
+				Assert.Equal(gems, PlayerManager.Instance.Gems);
+				SocialTests.Type(menu.GetComponentInChildren<InputField>(), "Bo says hi");
+				Click(game, "send_btn");
+				Assert.True(game.Run(() => menu == null), "the send never closed the menu");
+				Assert.True(game.Run(() => PlayerManager.Instance.Gems != gems), "the post never gave its gem");
+				game.Run(() => false, 5);
+				Assert.Equal(gems + 1, PlayerManager.Instance.Gems);
+				Assert.Contains(posts("feed"), p => ((Dictionary<string, object>)p).ContainsValue("Bo says hi"));
 			});
 		}
 

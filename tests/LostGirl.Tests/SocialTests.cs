@@ -485,7 +485,7 @@ namespace LostGirl.Tests
 			return wire;
 		}
 
-		static void Type(InputField input, string text)
+		internal static void Type(InputField input, string text)
 		{
 			EngineHost.Click(input.gameObject);
 			TouchScreenKeyboard k = (TouchScreenKeyboard)typeof(InputField).GetField("keyboard", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(input);

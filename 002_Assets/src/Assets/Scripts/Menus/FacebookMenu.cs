@@ -47,10 +47,10 @@ public class FacebookMenu : MonoBehaviour {
         System.Action onPostComplete = null; //got to nill it to use it in a anonymous func
         onPostComplete = () =>
         {
-            SocialNetworking.FacebookMgr.onPostSuccess -= onPostComplete; //unsubscribe to this action immediately after its done
+            SocialNetworking.FacebookMgr.onWallPostDidComplete -= onPostComplete; //unsubscribe to this action immediately after its done
             PlayerManager.Instance.Gems++;
         };
-        SocialNetworking.FacebookMgr.onPostSuccess += onPostComplete;
+        SocialNetworking.FacebookMgr.onWallPostDidComplete += onPostComplete;
         SocialNetworking.FacebookMgr.PostMessage(messageToSend, null);
         Destroy(this.gameObject);
     }
