@@ -187,7 +187,7 @@ namespace VELTAVIK
 				string dataString = string.Empty;
 				foreach(var x in data)
 				{
-					dataString += "  " + x.Key + " = " + x.Value + " type(" + x.Value.GetType() + ")\n";
+					dataString += "  " + x.Key + " = " + x.Value + " type(" + (x.Value == null ? "null" : x.Value.GetType().ToString()) + ")\n";
 				}
 				API.LogError("Data object was " + dataString);
 				return "{}";
@@ -197,7 +197,7 @@ namespace VELTAVIK
 				string dataString = string.Empty;
 				foreach(var x in data)
 				{
-					dataString += "  " + x.Key + " = " + x.Value + " type(" + x.Value.GetType() + ")\n";
+					dataString += "  " + x.Key + " = " + x.Value + " type(" + (x.Value == null ? "null" : x.Value.GetType().ToString()) + ")\n";
 				}
 				API.LogError("Data object was " + dataString);
 				return "{}";
