@@ -93,10 +93,12 @@ namespace VELTAVIK
 						if (len != -1 || rec == 0) {
 							var lines = resp.ToString ().Split (new string[] { "\r\n\r\n" }, StringSplitOptions.None);
 							if (lines.Length >= 2) {
-								if (rec == 0 || lines [1].Length == len) {
+								if (rec == 0 || Encoding.UTF8.GetByteCount (lines [1]) == len) {
 									str = lines [1];
 									ok = true;
 								}
+							} else if (rec == 0) {
+								ok = true;
 							}
 						}
 						if (!ok) {
