@@ -229,7 +229,7 @@ namespace VELTAVIK
 					err = new ErrorResponse();
 				}
 			}
-			if (!string.IsNullOrEmpty (err.error)) {
+			if (response == null || !string.IsNullOrEmpty (err.error)) {
 				// Handle Authentication Error
 				Authenticated = false;
 				API.LogError ("Authenticate failed : " + err.error);
