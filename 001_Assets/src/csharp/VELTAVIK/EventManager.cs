@@ -135,6 +135,7 @@ namespace VELTAVIK
 						stream.Close ();
 						try {
 							eventList = JsonMapper.ToObject<List<General>> (json);
+							eventListData = json;
 						} catch (JsonException e) {
 							API.LogError ("Exception " + e + " while loading events, purging event file");
 							PurgeOfflineEvents ();
