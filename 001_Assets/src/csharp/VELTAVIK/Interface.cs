@@ -237,6 +237,8 @@ namespace VELTAVIK
 		public Error StartSession ()
 		{
 			Log ("Starting session");
+			if (session == null)
+				return LastError;
 			if (sessionActive)
 				return Error.SESSION_ALREADY_STARTED;
 
@@ -514,8 +516,8 @@ namespace VELTAVIK
 
 			if (transmissionThread == null)
 				return;
-			transmissionThread.Join (session.ConfigManager.ActiveConfig.wait_for_completion_timeout_ms);
-			transmissionThread = null;
+			if (transmissionThread.Join (session.ConfigManager.ActiveConfig.wait_for_completion_timeout_ms))
+				transmissionThread = null;
 		}
 
 		/// <summary>
