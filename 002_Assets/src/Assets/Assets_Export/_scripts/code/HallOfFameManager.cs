@@ -97,7 +97,7 @@ public class HallOfFameManager : MonoBehaviour
             completedAssignments = int.Parse(PlayerStateManager.Instance.GetEntry("WEEKLY_COMPLETED_ASSIGNMENTS", completedAssignments.ToString()));
         }
         public void reset() {
-            treasures =currentXP = completedAssignments = 0;
+            Treasures = CurrentXP = CompletedAssignments = 0;
         }
     }
     WeeklyStats weeklyStats;
@@ -118,6 +118,7 @@ public class HallOfFameManager : MonoBehaviour
     }
     public void OnDefinitionsLoaded()
     {
+        weeklyStats.OnDefinitionsLoaded();
         int tmpTreasures = treasures;
         treasures = int.Parse(PlayerStateManager.Instance.GetEntry("TREASURES", treasures.ToString()));
         Treasures = treasures + tmpTreasures;
@@ -126,7 +127,6 @@ public class HallOfFameManager : MonoBehaviour
         completedAssignments = int.Parse(PlayerStateManager.Instance.GetEntry("COMPLETED_ASSIGNMENTS", completedAssignments.ToString()));
         id = PlayerManager.Instance.CharacterID;
         display_name = PlayerManager.Instance.Username;
-        weeklyStats.OnDefinitionsLoaded();
     }
     public void ReportHOFProgress()
     {
