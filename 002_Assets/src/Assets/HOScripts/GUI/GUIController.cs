@@ -7,10 +7,16 @@ public class GUIController : MonoBehaviour
 
 	public bool IsActive = true;
 	// the GUI layers: taps on them are not map taps
-	public LayerMask layerMask = 1 << LayerMask.NameToLayer("HUD");
+	public LayerMask layerMask;
 
 	void Awake()
 	{
 		Instance = this;
+		if (layerMask.value == 0)
+		{
+			int hud = LayerMask.NameToLayer("HUD");
+			if (hud >= 0)
+				layerMask = 1 << hud;
+		}
 	}
 }
