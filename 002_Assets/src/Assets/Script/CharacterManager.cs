@@ -356,7 +356,7 @@ public class CharacterManager : MonoBehaviour
         }
         else {
             faePowerLevels.Add (powerName, 1);
-            faePowerClaimTimes.Add (powerName, TimeManager.Instance.getCurrentServerTime ());
+            faePowerClaimTimes [powerName] = TimeManager.Instance.getCurrentServerTime ();
         }
         SaveFaePowers ();
     }
@@ -762,7 +762,7 @@ public class CharacterManager : MonoBehaviour
 					if(facialHairTexture != null)
 					{
 						beard.renderer.material.mainTexture = facialHairTexture;
-						beard.renderer.material.SetColor("_Color", colorMat.color);
+						if(colorMat != null) beard.renderer.material.SetColor("_Color", colorMat.color);
 					}
 					else
 					{
