@@ -155,7 +155,7 @@ public class Ally
             allyFaePower = DefinitionLoader.Instance.GetAllyFaePower(type, level);
             bonus = allyFaePower.bonus;
             coinCost = allyFaePower.cost;
-            if (bonus == BonusType.None)
+            if (bonus == BonusType.None && !string.IsNullOrEmpty(allyFaePower.power))
             {
                 power = DefinitionLoader.Instance.GetItem(allyFaePower.power, true);
                 quantityGranted = (int)jObj["quantityGranted"];
