@@ -172,7 +172,7 @@ public class StoreItemDisplay : MonoBehaviour {
                     List<Item> remainingItems = new List<Item>();
                     remainingItems.AddRange(tr.containedItems);
                     
-                    if(countItems > 0 && countItems >= tr.numberOfItems)
+                    if(countItems > 0)
                     {
                         while (remainingItems.Count > 0 && i-1 < countItems)
                         {
@@ -186,7 +186,7 @@ public class StoreItemDisplay : MonoBehaviour {
                     {
                         Debug.Log("Treasure contained items is less than number of random items to choose or is 0");
                     }
-                    int maxExplosions = Mathf.CeilToInt(tr.numberOfItems/6.0f); //6 items a row
+                    int maxExplosions = Mathf.CeilToInt(Mathf.Min(tr.numberOfItems, randomitems.Count)/6.0f); //6 items a row
                     int start = 0; // last item index that doesn't need to be displayed
                     for(int bigDisplayIndex = 0; bigDisplayIndex < maxExplosions; bigDisplayIndex++)
                     {
@@ -195,6 +195,7 @@ public class StoreItemDisplay : MonoBehaviour {
 					    List<Texture2D> icons = new List<Texture2D>();
                         int totalEnd = (bigDisplayIndex + 1) * 6;
                         totalEnd = totalEnd > tr.numberOfItems ? tr.numberOfItems : totalEnd;
+                        totalEnd = totalEnd > randomitems.Count ? randomitems.Count : totalEnd;
                         int endTotalPerBigDisplay = totalEnd - start;
                         
                         int s = start + 1; //start index
