@@ -136,8 +136,8 @@ public partial class SocialNetworking
             FacebookManager.dialogCompletedWithUrlEvent -= OnComposerPostSuccess;
             FacebookManager.dialogFailedEvent -= OnComposerPostFail;
 
-            if (onPostSuccess != null)
-                onPostSuccess();
+            if (onPostFail != null)
+                onPostFail();
         }
 
         public static void ProceedDisplayComposer()
@@ -412,6 +412,12 @@ public partial class SocialNetworking
 					
 			    }
 				else {
+					if (arg2 == null && !string.IsNullOrEmpty(response)) {
+						Debug.Log(response);
+						if (onFail != null)
+							onFail();
+						return;
+					}
 					if (arg2 == null) {
 						if (!string.IsNullOrEmpty(response)) {
 							var details = JsonMapper.ToObject<Dictionary<string, string>>(response.ToString());
@@ -483,8 +489,8 @@ public partial class SocialNetworking
             FacebookManager.dialogCompletedWithUrlEvent -= OnPostSuccess;
             FacebookManager.dialogFailedEvent -= OnPostFail;
 
-            if (onPostSuccess != null)
-                onPostSuccess();
+            if (onPostFail != null)
+                onPostFail();
         }
 
         private static void OnDeleteAppRequestCompleted(string response, object arg2)
