@@ -197,7 +197,7 @@ public class AreaMap : MonoBehaviour {
                     CameraZoomer.Instance.InstantReset();
                 }
                 Vector3 realPos = this.mapRooms[room.name].transform.position;
-                Vector3 posToCamera = CameraZoomer.Instance.camera.WorldToScreenPoint(realPos);
+                Vector3 posToCamera = (CameraZoomer.Instance != null ? CameraZoomer.Instance.camera : Camera.main).WorldToScreenPoint(realPos);
                 TutorialManager.Instance.OnSpawnTutorial(MapHUD.Instance.HUDCamera.ScreenToWorldPoint(posToCamera), 
                 Vector3.one, 
                 0, 50, 
