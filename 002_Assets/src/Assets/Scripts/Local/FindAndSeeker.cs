@@ -275,7 +275,7 @@ public class FindAndSeekGame : GameBase
 		fsObjectList = new List<FindAndSeekObject>(findAndSeekObjects.Values);
 		int numObjectsToMove = fsObjectList.Count - numObjectsToFind;
 				
-		while(numObjectsToMove > 0)
+		while(numObjectsToMove > 0 && fsObjectList.Exists(o => !MandatoryItems.Contains(o)))
 		{
 			int randomIndex = UnityEngine.Random.Range(0, fsObjectList.Count);
 			if (!MandatoryItems.Contains(fsObjectList[randomIndex]))
