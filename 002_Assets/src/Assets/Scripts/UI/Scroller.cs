@@ -193,7 +193,7 @@ public class Scroller : MonoBehaviour
 			localPos = this.flipAboutColliderCentre(localPos);
 
 		if(isHorizontal)
-			localPos.x = scrollCollider.bounds.min.x + this.lengthOfEntries - this.sizeOfOneEntry;
+			localPos.x = scrollCollider.bounds.max.x - this.lengthOfEntries + this.sizeOfOneEntry;
 		else
 			localPos.y = scrollCollider.bounds.min.y + this.lengthOfEntries - this.sizeOfOneEntry;
 		
@@ -248,6 +248,11 @@ public class Scroller : MonoBehaviour
 	{
 		this.entries.Remove(obj);
 
+		List<GameObject> remaining = new List<GameObject>(this.entries);
+		this.entries.Clear();
+		foreach(GameObject entry in remaining)
+			this.OnAddEntry(entry);
+
 		this.OnUpdate(true);
 	}
 
@@ -285,18 +290,18 @@ public class Scroller : MonoBehaviour
 			this.scrollObjects.position = localPos;
 
 			if(this.nextButton != null)
-				this.nextButton.gameObject.SetActive(true);
+				this.nextButton.gameObject.SetActive(!this.hidesButtonsWhenCantScroll);
 			
 			if(this.previousButton != null)
-				this.previousButton.gameObject.SetActive(true);
+				this.previousButton.gameObject.SetActive(!this.hidesButtonsWhenCantScroll);
 		}
 		else if(this.hidesButtonsWhenCantScroll)
 		{
 			if(this.nextButton != null)
-				this.nextButton.gameObject.SetActive(false);
+				this.nextButton.gameObject.SetActive(true);
 			
 			if(this.previousButton != null)
-				this.previousButton.gameObject.SetActive(false);
+				this.previousButton.gameObject.SetActive(true);
 		}
 
 		this.scrollIndicator.gameObject.SetActiveRecursively(requiresScrolling);
