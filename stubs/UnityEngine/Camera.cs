@@ -4,6 +4,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+	public enum CameraClearFlags
+	{
+		Skybox,
+		Depth
+	}
+
 	public sealed class Camera : Behaviour
 	{
 		float m_aspect = -1f;
@@ -16,6 +22,7 @@ namespace UnityEngine
 		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+		public CameraClearFlags clearFlags { get; set; }
 
 		public float aspect
 		{

@@ -20,6 +20,8 @@ public class PopupManager : MonoBehaviour
 		GameObject camHolder = new GameObject("PopupCamera" + popups.Count);
 		camHolder.transform.parent = transform;
 		Camera cam = camHolder.AddComponent<Camera>();
+		cam.orthographic = true;
+		cam.clearFlags = CameraClearFlags.Depth;
 		cam.orthographicSize = Bootloader.Instance != null && Bootloader.Instance.IsPhone() ? Bootloader.Instance.ORTHO_SIZE_PHONE_MENU : 384f;
 		cam.depth = 10 + popups.Count;
 		popup.transform.parent = camHolder.transform;
