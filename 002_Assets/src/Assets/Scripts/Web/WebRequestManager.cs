@@ -769,9 +769,9 @@ public class WebRequestManager : MonoBehaviour
         }
 
         if (string.IsNullOrEmpty(authToken) && command != "sign_in") {
-            if (success != null)
+            if (failure != null)
             {
-                success("auth_token required to make calls to API, log user in and try again");
+                failure("auth_token required to make calls to API, log user in and try again");
             }
             yield break;
         }
@@ -783,6 +783,7 @@ public class WebRequestManager : MonoBehaviour
 
         AddApiHeaders(form.headers);
 
+        string lastError = null;
         for (var i = 0; i < maxErrorLimit; ++i)
         {
             using (WWW www = new WWW(apiURL + command, form))
@@ -799,10 +800,7 @@ public class WebRequestManager : MonoBehaviour
                 }
                 else
                 {
-                    if (failure != null)
-                    {
-                        failure(www.error);
-                    }
+                    lastError = www.error;
                     yield return new WaitForSeconds(retryDelay);
                     Debug.Log("www.error = " + www.error);
                     Debug.LogWarning("Post request failed, retrying attempt " + i);
@@ -811,6 +809,10 @@ public class WebRequestManager : MonoBehaviour
         }
 
         Debug.LogError("Post request failure limit reached.");
+        if (failure != null)
+        {
+            failure(lastError);
+        }
         Instantiate(Resources.Load("Menus/WebOfflineError"));
     }
 
@@ -845,6 +847,7 @@ public class WebRequestManager : MonoBehaviour
         }
         parameters.Add("apiver", API_VERSION);
 
+        string lastError = null;
         for (var i = 0; i < maxErrorLimit; ++i)
         {
             using (WWW www = new WWW(apiURL + command + "?" +
@@ -872,15 +875,17 @@ public class WebRequestManager : MonoBehaviour
                 else
                 {
                     Debug.Log("Get Request : " + apiURL + command);
-                    if (failure != null)
-                    {
-                        failure(www.error);
-                    }
+                    lastError = www.error;
                 }
             }
 
             Debug.LogWarning("Get request failed, retrying attempt " + i);
             yield return new WaitForSeconds(retryDelay);
+        }
+
+        if (failure != null)
+        {
+            failure(lastError);
         }
 
 
