@@ -50,7 +50,7 @@ public class Objective {
 	public bool IsComplete() {
 		foreach(Item item in itemsRequired)
 		{
-			if(InventoryManager.Instance.GetQuantityOfItem(item) < itemsRequired.Count)
+			if(InventoryManager.Instance.GetQuantityOfItem(item) < itemsRequired.FindAll(i => i == item).Count)
 			{
 				return false;
 			}
