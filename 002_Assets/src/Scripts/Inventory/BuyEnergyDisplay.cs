@@ -54,6 +54,8 @@ public class BuyEnergyDisplay : MonoBehaviour
         descriptionText.OnSetText(myItem.description);
         iconRenderer.material.mainTexture = myItem.GetIcon();
 
+        initializeButtonReferences();
+
         if (InventoryManager.Instance.HasItem(myItem))
         {
             useButton.SetActiveRecursively(true);
