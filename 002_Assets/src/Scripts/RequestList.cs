@@ -9,7 +9,7 @@ public class RequestList : MonoBehaviour
 	
 	List<Item> myList ;
 	
-	List<GiftRequestResponse> friendsLists ;
+	List<GiftRequestResponse> friendsLists = new List<GiftRequestResponse>();
 	
 	public int listCapacity = 5;
 	
