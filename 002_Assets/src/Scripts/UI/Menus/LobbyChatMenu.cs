@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LitJson;
 using System;
+using System.Globalization;
 using VELTAVIK;
 
 public class LobbyChatHUD : ChatHUD {
@@ -231,13 +232,14 @@ public class LobbyChatHUD : ChatHUD {
 	private void HandleMove( WebMessage message ) {
 		if ( message.from != PlayerManager.Instance.CharacterID ) {
 			TryAddCharacter(message.from);
-			float x = float.Parse( message.contents["navPointX"] );
-			float y = float.Parse( message.contents["navPointY"] );
-			float z = float.Parse( message.contents["navPointZ"] );
+			float x, y, z;
+			if ( !TryParseCoord( message.contents, "navPointX", out x ) || !TryParseCoord( message.contents, "navPointY", out y ) || !TryParseCoord( message.contents, "navPointZ", out z ) ) {
+				return;
+			}
 			Vector3 navPoint = new Vector3(x, y, z);
-			x = float.Parse( message.contents["posX"] );
-			y = float.Parse( message.contents["posY"] );
-			z = float.Parse( message.contents["posZ"] );
+			if ( !TryParseCoord( message.contents, "posX", out x ) || !TryParseCoord( message.contents, "posY", out y ) || !TryParseCoord( message.contents, "posZ", out z ) ) {
+				return;
+			}
 			Vector3 pos = new Vector3(x, y, z);
 			if ( Vector3.Distance(pos, activeCharacters[message.from].transform.position) > jumpDistance ) {
 				activeCharacters[message.from].transform.position = pos;
@@ -246,17 +248,23 @@ public class LobbyChatHUD : ChatHUD {
 		}
 	}
 	
+	private static bool TryParseCoord( Dictionary<string, string> contents, string key, out float value ) {
+		value = 0f;
+		string s;
+		return contents != null && contents.TryGetValue( key, out s ) && float.TryParse( s, NumberStyles.Float, CultureInfo.InvariantCulture, out value );
+	}
+	
 	private void OnPlaceNavPoint( Vector3 navPoint ) {
 		WebMessage msg = new WebMessage();
 		msg.SetMessageType(WebMessageType.Move);
 		msg.from = PlayerManager.Instance.CharacterID;
 		msg.contents = new Dictionary<string, string>() {
-			{ "navPointX", navPoint.x.ToString() },
-			{ "navPointY", navPoint.y.ToString() },
-			{ "navPointZ", navPoint.z.ToString() },
-			{ "posX", myCharacter.transform.position.x.ToString() },
-			{ "posY", myCharacter.transform.position.y.ToString() },
-			{ "posZ", myCharacter.transform.position.z.ToString() }
+			{ "navPointX", navPoint.x.ToString(CultureInfo.InvariantCulture) },
+			{ "navPointY", navPoint.y.ToString(CultureInfo.InvariantCulture) },
+			{ "navPointZ", navPoint.z.ToString(CultureInfo.InvariantCulture) },
+			{ "posX", myCharacter.transform.position.x.ToString(CultureInfo.InvariantCulture) },
+			{ "posY", myCharacter.transform.position.y.ToString(CultureInfo.InvariantCulture) },
+			{ "posZ", myCharacter.transform.position.z.ToString(CultureInfo.InvariantCulture) }
 		};
 		myChannel.publish(msg);
 	}
