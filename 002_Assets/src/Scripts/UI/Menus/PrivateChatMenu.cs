@@ -76,6 +76,7 @@ public class PrivateChatLoader : MonoBehaviour {
 	}
 	
 	void HandleInviteResponse( WebMessage msg ) {
+		pendingResponse = -1;
 		if ( msg.contents.ContainsKey("Accept") && msg.contents["Accept"] == "True" ) {
 			ChatManager.Instance.UpdateCharacterConfig(msg.from, msg.contents["name"], msg.contents["config"]);
 			StartChat(msg.from);
