@@ -1766,7 +1766,7 @@ public class DefinitionLoader : MonoBehaviour
             }
             if (objective.activity == QuestActivity.Apprehension || objective.activity == QuestActivity.Recruitment)
             {
-                Character character = GetCharacterInstance(objective.itemsRequested[0].name);
+                Character character = GetCharacterInstance(StripAssignmentID(objective, objective.itemsRequested[0].name, assignmentID));
                 objective.introDescription = noTilde + character.displayName;
             }
             else
@@ -1787,7 +1787,7 @@ public class DefinitionLoader : MonoBehaviour
                 noTilde = descriptionArray[1] + " ";
                 if (objective.activity == QuestActivity.Apprehension || objective.activity == QuestActivity.Recruitment)
                 {
-                    Character character = GetCharacterInstance(objective.itemsRequired[0].name);
+                    Character character = GetCharacterInstance(StripAssignmentID(objective, objective.itemsRequired[0].name, assignmentID));
                     objective.outroDescription = noTilde + character.displayName;
                 }
                 else
@@ -1804,7 +1804,7 @@ public class DefinitionLoader : MonoBehaviour
         {
             if (objective.activity == QuestActivity.Apprehension || objective.activity == QuestActivity.Recruitment)
             {
-                Character character = GetCharacterInstance(objective.itemsRequired[0].name);
+                Character character = GetCharacterInstance(StripAssignmentID(objective, objective.itemsRequired[0].name, assignmentID));
                 objective.outroDescription = noTilde + character.displayName;
             }
             else
@@ -1835,6 +1835,14 @@ public class DefinitionLoader : MonoBehaviour
                 }
             }
         }
+    }
+    private string StripAssignmentID(Objective objective, string name, string assignmentID)
+    {
+        if (objective.activity == QuestActivity.Apprehension && name.EndsWith(assignmentID))
+        {
+            return name.Substring(0, name.Length - assignmentID.Length);
+        }
+        return name;
     }
 #endregion
 #region COMBAT
