@@ -59,6 +59,16 @@ public class WebMessenger : MonoBehaviour
 
     }
 
+    private volatile bool resetRequested = false;
+    void Update()
+    {
+        if(resetRequested)
+        {
+            resetRequested = false;
+            Reset();
+        }
+    }
+
     private bool paused = false;
     void OnApplicationPause()
     {
@@ -150,6 +160,14 @@ public class WebMessenger : MonoBehaviour
             newClient.handshake();
         } catch (Exception ex) {
             Debug.LogError(string.Format("Exception during handshake: {0} {1}", ex.GetType(), ex.Message));
+            connecting = false;
+            StopCoroutine("PollMessageQueue");
+            StopCoroutine("PollServerMessages");
+        }
+
+        if(!connecting)
+        {
+            yield break;
         }
 
         while(!newClient.Handshook || !newClient.Connected)
@@ -554,7 +572,7 @@ public class WebMessenger : MonoBehaviour
                 {
                     Debug.Log("Join success: " + subscription);
                     if(success != null)
-                        success(channel);
+                        success(client.getChannel(subscription));
                 }
                 else
                 {
@@ -568,7 +586,7 @@ public class WebMessenger : MonoBehaviour
                     if (error.Contains("Unknown client"))
                     {
                         Debug.Log("CometD - Unknown client: We need to handshake to reestablish connection.");
-                        WebMessenger.Instance.Reset();
+                        WebMessenger.Instance.resetRequested = true;
                         return;
                     }
                     
