@@ -470,7 +470,7 @@ public class InventoryManager : MonoBehaviour
 			Debug.Log(numRewards+" "+t.numberOfItems);
 			List<Item> temp = new List<Item>();
 			temp.AddRange(t.containedItems);
-			if (numRewards > 0 && numRewards >= t.numberOfItems)
+			if (numRewards > 0)
 			{
 				while (temp.Count > 0 && i-1 < numRewards)
 				{
