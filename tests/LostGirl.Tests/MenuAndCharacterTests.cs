@@ -446,6 +446,7 @@ namespace LostGirl.Tests
 				RemoveFae popup = OpenRemoveFae(id + 100, 0);
 				Click(game, "btn_use");
 				Assert.True(game.Run(() => GUIController.Instance.IsActive), "a failed delete leaves the GUI locked");
+				Assert.NotNull(GameObject.Find("WebOfflineError(Clone)"));
 				Assert.True(popup != null);
 				Assert.Single(Server(game).Characters);
 				Object.Destroy(popup.gameObject);

@@ -156,8 +156,9 @@ namespace LostGirl.Tests
 				Assert.NotNull(GameObject.Find("BuyMenu(Clone)"));
 				Assert.Equal((2, 0), (Player.Gems, Qty("Lucky Charm")));
 
-				// A treasure above the player's level can't be bought; at that level it opens into its contents.
+				// A treasure above the player's level can't be bought; at that level it opens into its contents, all of them when it holds fewer than it awards.
 				MapHud();
+				DefinitionLoader.Instance.GetTreasure("Weapon Crate", true).numberOfItems = 2;
 				Player.Gems = 20;
 				StoreItemDisplay crate = Display(OpenTab(game, menu, "Treasure"), "Weapon Crate");
 				Assert.True(crate.levelRestrictionBanner.activeSelf);
@@ -203,10 +204,11 @@ namespace LostGirl.Tests
 				Click(game, boost.transform.Find("btn_buy").gameObject);
 				Assert.Equal((55, Player.MaxEnergy, false, true), (Player.Gems, Player.CurrentEnergy, FaeBoostManager.Instance.DisplayButton(), boost == null));
 
-				// Using a charm adds its bonus; opening a treasure chest gives its contents.
+				// Using a charm adds its bonus; opening a treasure chest gives its contents, all of them when it holds fewer than it awards.
 				InventoryManager.Instance.AddItem("Lucky Charm");
 				InventoryManager.Instance.UseItem(DefinitionLoader.Instance.GetItem("Lucky Charm", true));
 				Assert.Contains(Player.genericBonuses, b => b.bonusType == BonusType.ItemFind && b.bonusAmount == 10 && b.duration == 3600);
+				DefinitionLoader.Instance.GetTreasure("Kenzi's Package", true).numberOfItems = 2;
 				InventoryManager.Instance.AddItem("Kenzi's Package");
 				InventoryManager.Instance.UseItem(DefinitionLoader.Instance.GetItem("Kenzi's Package", true));
 				Assert.Equal((1, 0, true), (Qty("Sealed Letter"), Qty("Kenzi's Package"), RewardExplosionManager.Instance.ExplosionRequested));
