@@ -1,4 +1,4 @@
-// Issue 5 jobs 4-6: fights (EnemyController to CombatManager to EndApprehensionMenu), fae powers and allies, and the rules under them.
+// The fight and ally jobs: fights (EnemyController to CombatManager to EndApprehensionMenu), fae powers and allies, and the rules under them.
 using UnityEngine;
 using System.Linq;
 using Xunit;

@@ -1,4 +1,4 @@
-// Issue 4 jobs 1 and 2: splash and main menu, creating a character, changing its name, the clothing store and deleting a character slot.
+// The menu and character jobs: splash and main menu, creating a character, changing its name, the clothing store and deleting a character slot.
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;

@@ -1,4 +1,4 @@
-// Jobs 5 and 6: the breaches (sliding tiles, safe, riddle) to success or time-out, and the cut scenes (comic, FMV, replay menu).
+// The puzzle and cut scene jobs: the breaches (sliding tiles, safe, riddle) to success or time-out, and the cut scenes (comic, FMV, replay menu).
 using System.Reflection;
 using UnityEngine;
 using Xunit;

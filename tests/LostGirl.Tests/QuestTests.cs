@@ -1,4 +1,4 @@
-// Issue 5 jobs 1-3: assignments from the mission giver, turning in assignments, cases and mysteries, and questioning.
+// The quest jobs: assignments from the mission giver, turning in assignments, cases and mysteries, and questioning.
 using System.Collections;
 using System.Linq;
 using System.Reflection;
