@@ -98,13 +98,13 @@ namespace VELTAVIK
 				return;
 			}
 			try {
-				ConfigurationManager cheese = LitJson.JsonMapper.ToObject<ConfigurationManager>(json);
+				ConfigurationManager parsed = LitJson.JsonMapper.ToObject<ConfigurationManager>(json);
 				
-				wifi_config = cheese.wifi_config;
-				cell_config = cheese.cell_config;
-				blacklist = cheese.blacklist;
-				session_id = cheese.session_id;
-				session_count = cheese.session_count;
+				wifi_config = parsed.wifi_config;
+				cell_config = parsed.cell_config;
+				blacklist = parsed.blacklist;
+				session_id = parsed.session_id;
+				session_count = parsed.session_count;
 			}
 			catch(LitJson.JsonException e) {
 				API.LogError("Couldn't parse configuration string " + json + " default manager returned : " + e.Message);
