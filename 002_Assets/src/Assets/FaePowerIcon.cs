@@ -50,7 +50,7 @@ public class FaePowerIcon : MonoBehaviour
 		descriptions[1] = dText2;
 		descriptions[2] = dText3;
 		
-		AddStar (true);
+		AddStar (false);
 	}
 	
 	public void UpdateDescription(int level)
