@@ -735,7 +735,7 @@ namespace LostGirl.Tests
 				Assert.Equal("Fae Charm", GiftManager.Instance.GetPendingGifts().Single().item_name);
 
 				// The request list holds five different items, saved as they change.
-				List<Item> items = DefinitionLoader.Instance.GetItemsOfType(ItemType.Energy).Concat(DefinitionLoader.Instance.GetItemsOfType(ItemType.Trinket)).Take(6).ToList();
+				List<Item> items = DefinitionLoader.Instance.GetItemsOfType(ItemType.Energy).Concat(DefinitionLoader.Instance.GetItemsOfType(ItemType.Clue)).Take(6).ToList();
 				Assert.True(items.Take(5).All(i => RequestList.Instance.AddItem(i)));
 				Assert.False(RequestList.Instance.AddItem(items[5]));
 				Assert.True(RequestList.Instance.RemoveItemAt(4));
@@ -835,7 +835,7 @@ namespace LostGirl.Tests
 				Assert.Empty(GiftManager.Instance.GetPendingGifts());
 				Assert.True(game.Run(() => { lock (state) return state.Gifts.Single().claimed; }));
 
-				// Send: the charm is owned, the mirror is unlocked for ten gems first.
+				// Send Clues: the charm is owned, the mirror is unlocked for ten gems first.
 				EngineHost.Click(menu.backBtn.gameObject);
 				EngineHost.Click(GameObject.Find("tab_sendClues"));
 				Assert.True(Child(Card<GiftItemDisplay>(menu, "Fae Charm"), "btn_send").activeSelf);

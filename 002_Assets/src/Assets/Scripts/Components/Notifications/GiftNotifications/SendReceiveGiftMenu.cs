@@ -70,7 +70,7 @@ public class SendReceiveGiftMenu : ButtonMenu {
 
     IEnumerable<Item> GetGiftableClues()
     {
-        return DefinitionLoader.Instance.GetItemsOfType(ItemType.Trinket).Where(x => x.giftable);
+        return DefinitionLoader.Instance.GetItemsOfType(ItemType.Clue).Where(x => x.giftable);
     }
 
     protected override void OnSwitchToTab(string tabName)
