@@ -106,26 +106,26 @@ public class GameTimerDays : MonoBehaviour {
     {
         if (lastIntTime != intTime)
         {
-            if (lastIntTime % 10 == 0)
+            if (lastIntTime % 600 == 0)
             {
-                if (targetDays > -0.05f)
+                if (targetMinutes > -0.05f)
                 {
-                    targetDays--;
-                    if (targetDays10 > -0.05f)
+                    targetMinutes--;
+                    if (targetMinutes10 > -0.05f)
                     {
-                        targetDays10--;
-                        if (targetMinutes > -0.05f)
+                        targetMinutes10--;
+                        if (targetHours > -0.05f)
                         {
-                            targetMinutes--;
-                            if (targetMinutes10 > -0.05f)
+                            targetHours--;
+                            if (targetHours10 > -0.05f)
                             {
-                                targetMinutes10--;
-                                if (targetHours > -0.05f)
+                                targetHours10--;
+                                if (targetDays > -0.05f)
                                 {
-                                    targetHours--;
-                                    if (targetHours10 > -0.05f)
+                                    targetDays--;
+                                    if (targetDays10 > -0.05f)
                                     {
-                                        targetHours10--;
+                                        targetDays10--;
                                     }
                                 }
                             }
